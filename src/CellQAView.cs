@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using ReportGenerator;
 using System.Collections;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -26,9 +25,6 @@ namespace CellQA4MI
         // FrameIndex is representing the plane with sharpest image, and it is set as a start value = 0
         private static int frameIndex = 0;
         
-        // Flag for determining if a normal phase contrast image it will be enough with one plane of image
-        private static bool phaseConstrastInfo = true;
-
         /// <summary>
         /// Holds the native watershed entry point; the DLL is only loaded on the first call, so a
         /// missing DLL fails at that call rather than at startup.

@@ -3,14 +3,9 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Microsoft.Win32;
-using MIEngine;
-using ImageTiffWriting;
 using System.Collections.Generic;
 using System.Linq;
 
-using DectCertainty;
-using BegemotTIF2;
-using XYScatterPlotter;
 using BackGroundCompensation;
 
 

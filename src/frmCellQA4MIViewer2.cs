@@ -30,7 +30,6 @@ namespace CellQA4MI
 		// otherwise picShowData.Image returns different result
 		// after picShowData.Image.Update() and this reference is not set
 		private static Bitmap currrentImage;
-		private static int frameIndex;
 		
 		// informations how and when to draw box around current focus plane
 		private Graphics drawGraphics;
