@@ -18,10 +18,10 @@ namespace CellQA4MI
         private static string testId = Convert.ToString(DateTime.Now);
         /// <summary>
         /// The timestamp text is turned into a file name by replacing spaces and colons with
-        /// underscores and dots with dashes, so each run writes to its own result file named after
-        /// its start time.
+        /// underscores and dots and slashes with dashes, so each run writes to its own result file,
+        /// in the results folder beside the program, named after its start time.
         /// </summary>
-        static string path = "C:\\Users\\labuser\\Desktop\\original acca\\Projects\\CellQA4MI\\CellQA4MI\\bin\\Release\\results\\" + testId.Replace(' ', '_').Replace(':', '_').Replace('.', '-') + ".txt";
+        static string path = System.IO.Path.Combine(System.IO.Path.Combine(Application.StartupPath, "results"), testId.Replace(' ', '_').Replace(':', '_').Replace('.', '-').Replace('/', '-') + ".txt");
         // FrameIndex is representing the plane with sharpest image, and it is set as a start value = 0
         private static int frameIndex = 0;
         

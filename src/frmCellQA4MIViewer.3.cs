@@ -920,7 +920,7 @@ namespace CellQA4MI
             int contIm = getMaximum(segmentedImg2d, xydim.Width, xydim.Height, IMAX);
             int[] focusPlane = new int[contIm];
 
-            for (int ic = 1; ic < contIm; ic++)
+            for (int ic = 1; ic <= contIm; ic++)
             {
                 List<System.Drawing.Point> maskCoords = getCoordinates(segmentedImg2d, xydim, ic);
                 focusPlane[ic - 1] = getFocusInfo(grayImg3d, frameNumb, maskCoords);
@@ -1030,14 +1030,15 @@ namespace CellQA4MI
         }
 
         /// <summary>
-        /// If the log file is missing it is created with a blank line, and the message is then
-        /// appended.
+        /// If the log file is missing it is created with a blank line, in a results folder made
+        /// when missing, and the message is then appended.
         /// </summary>
         private void printToFile(string output)
         {
 
             if (!File.Exists(path))
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
                 using (StreamWriter sw = File.CreateText(path))
                 {
                     sw.WriteLine("");
@@ -1066,8 +1067,8 @@ namespace CellQA4MI
 
 
         /// <summary>
-        /// The distance map is median-filtered and flattened row-major for the native watershed.
-        /// The native call writes the labels into distanceMap2, which is reshaped back to [height,
+        /// The distance map is median-filtered and flattened row-major. The managed watershed's
+        /// labels are copied row-major into distanceMap2, which is reshaped back to [height,
         /// width].
         /// </summary>
         private int[,] segmentateImage(int[,] openedImage, System.Drawing.Size xydim, int sens)
@@ -1088,8 +1089,8 @@ namespace CellQA4MI
                     k++;
                 }
             }
+            Buffer.BlockCopy(Watershed(imageDist, xydim.Width, xydim.Height, sens), 0, distanceMap2, 0, distanceMap2.Length * sizeof(int));
             imageDist = null;
-            frmCellQA4MIViewer.Port.DllWaterShed(distanceMap2, distanceMap, xydim.Width, xydim.Height, sens);
             k = 0;
             int[,] segmentedImg2d = new int[xydim.Height, xydim.Width];
             for (int i = 0; i < xydim.Height; i++)

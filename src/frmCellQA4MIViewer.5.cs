@@ -401,8 +401,7 @@ namespace CellQA4MI
 
         /// <summary>
         /// Returns an image where each pixel holds the sum of the labels t whose 3-dilated region
-        /// covers it. A pixel reached by cells 2 and 3 holds 5. Labels run from 1 to maxIndex - 1,
-        /// so label maxIndex is not included.
+        /// covers it. A pixel reached by cells 2 and 3 holds 5. Labels run from 1 to maxIndex.
         /// </summary>
         private int[,] getWaterShedNeighborImg(int[,] waterShedImg, Size dim, int maxIndex)
         {
@@ -410,7 +409,7 @@ namespace CellQA4MI
             int[,] newWaterShedImg = new int[dim.Height, dim.Width];
             int[,] sum = imgMakeZero(dim.Width, dim.Height);
 
-            for (t = 1; t < maxIndex; t++)
+            for (t = 1; t <= maxIndex; t++)
             {
                 for (i = 0; i < dim.Height; i++)
                 {

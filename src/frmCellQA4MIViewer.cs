@@ -403,8 +403,6 @@
                         // array starts at 0.
                         for (int i = 1; i <= maxClass; i++)
                         {
-                            globalDataMeasures.arrayDataMeasures.Add(measuresOut);
-
                             boundaryimg = getBoundary(waterShedResultGlobal.waterShedResult, xydim.Width, xydim.Height, i);
                             for (int j = 0; j < xydim.Height; j++)
                             {
@@ -443,6 +441,7 @@
                             // channel analysis to fill them.
                             waterShedResultGlobal.waterShedResultGreen = imgMakeZero(xydim.Width, xydim.Height);
                             waterShedResultGlobal.waterShedResultRed = imgMakeZero(xydim.Width, xydim.Height);
+                            globalDataMeasures.arrayDataMeasures.Add(measuresOut);
                         }
                     }
                     else

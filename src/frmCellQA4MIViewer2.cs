@@ -351,7 +351,9 @@ namespace CellQA4MI
 			if (frameIndex > 0)
 			{
 				frameIndex--;
-				picShowData.Image.SelectActiveFrame(FrameDimension.Page, frameIndex);
+				// The boundary overlay has one frame: it is drawn anew below instead.
+				if (!wasMainDoubleClick)
+					picShowData.Image.SelectActiveFrame(FrameDimension.Page, frameIndex);
 				this.Text =
 				"GARRILIN Acca - File: " + ofdOpenData.FileName + " (" +
 				(frameIndex + 1) + "/" + frameCount + ")";
@@ -394,7 +396,9 @@ namespace CellQA4MI
 				"GARRILIN Acca - File: " + ofdOpenData.FileName + " (" +
 				(frameIndex + 1) + "/" + frameCount + ")";
 				
-				picShowData.Image.SelectActiveFrame(FrameDimension.Page, frameIndex);
+				// The boundary overlay has one frame: it is drawn anew below instead.
+				if (!wasMainDoubleClick)
+					picShowData.Image.SelectActiveFrame(FrameDimension.Page, frameIndex);
 				
 				if (wasMainDoubleClick)
 				{
