@@ -601,19 +601,19 @@ namespace CellQA4MI
 
                 if (worksheet != null)
                 {
-                    Marshal.FinalReleaseComObject(worksheet);
+                    if (Marshal.IsComObject(worksheet)) Marshal.FinalReleaseComObject(worksheet);
                 }
 
                 if (workbooks != null)
                 {
                     workbooks.Close(false, Type.Missing, Type.Missing);
-                    Marshal.FinalReleaseComObject(workbooks);
+                    if (Marshal.IsComObject(workbooks)) Marshal.FinalReleaseComObject(workbooks);
                 }
 
                 if (xlApp != null)
                 {
                     xlApp.Quit();
-                    Marshal.FinalReleaseComObject(xlApp);
+                    if (Marshal.IsComObject(xlApp)) Marshal.FinalReleaseComObject(xlApp);
                 }
 
             }
@@ -717,17 +717,17 @@ namespace CellQA4MI
 
                 if (worksheet != null)
                 {
-                    Marshal.FinalReleaseComObject(worksheet);
+                    if (Marshal.IsComObject(worksheet)) Marshal.FinalReleaseComObject(worksheet);
                 }
                 if (workbooks != null)
                 {
                     workbooks.Close(false, Type.Missing, Type.Missing);
-                    Marshal.FinalReleaseComObject(workbooks);
+                    if (Marshal.IsComObject(workbooks)) Marshal.FinalReleaseComObject(workbooks);
                 }
                 if (xlApp != null)
                 {
                     xlApp.Quit();
-                    Marshal.FinalReleaseComObject(xlApp);
+                    if (Marshal.IsComObject(xlApp)) Marshal.FinalReleaseComObject(xlApp);
                 }
                 
                 xlApp = null;

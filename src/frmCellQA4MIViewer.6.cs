@@ -198,17 +198,17 @@ namespace CellQA4MI
                          GC.WaitForPendingFinalizers();
                          if (tempWs != null)
                          {
-                             Marshal.FinalReleaseComObject(tempWs);
+                             if (Marshal.IsComObject(tempWs)) Marshal.FinalReleaseComObject(tempWs);
                          }
                          if (wb != null)
                          {
                              wb.Close(false, Type.Missing, Type.Missing);
-                             Marshal.FinalReleaseComObject(wb);
+                             if (Marshal.IsComObject(wb)) Marshal.FinalReleaseComObject(wb);
                          }
                          if (tempApp != null)
                          {
                              tempApp.Quit();
-                             Marshal.FinalReleaseComObject(tempApp);
+                             if (Marshal.IsComObject(tempApp)) Marshal.FinalReleaseComObject(tempApp);
                          }
 						return false;
 					}
@@ -221,17 +221,17 @@ namespace CellQA4MI
                         GC.WaitForPendingFinalizers();
                         if (tempWs != null)
                         {
-                            Marshal.FinalReleaseComObject(tempWs);
+                            if (Marshal.IsComObject(tempWs)) Marshal.FinalReleaseComObject(tempWs);
                         }
                         if (wb != null)
                         {
                             wb.Close(false, Type.Missing, Type.Missing);
-                            Marshal.FinalReleaseComObject(wb);
+                            if (Marshal.IsComObject(wb)) Marshal.FinalReleaseComObject(wb);
                         }
                         if (tempApp != null)
                         {
                             tempApp.Quit();
-                            Marshal.FinalReleaseComObject(tempApp);
+                            if (Marshal.IsComObject(tempApp)) Marshal.FinalReleaseComObject(tempApp);
                         }
                         return false;
 					}
@@ -268,17 +268,17 @@ namespace CellQA4MI
 			GC.WaitForPendingFinalizers();
             if (app.Worksheets != null)
             {
-                Marshal.FinalReleaseComObject(app.Worksheets);
+                if (Marshal.IsComObject(app.Worksheets)) Marshal.FinalReleaseComObject(app.Worksheets);
             }
             if (app.Workbooks != null)
             {
                 app.Workbooks[1].Close(false, Type.Missing, Type.Missing);
-                Marshal.FinalReleaseComObject(app.Workbooks);
+                if (Marshal.IsComObject(app.Workbooks)) Marshal.FinalReleaseComObject(app.Workbooks);
             }
             if (app != null)
             {
                 app.Quit();
-                Marshal.FinalReleaseComObject(app);
+                if (Marshal.IsComObject(app)) Marshal.FinalReleaseComObject(app);
             }
             ResetCurrentCulture();
             printEndMethodInfo("writeExcelAll", startTime);

@@ -298,17 +298,17 @@ namespace CellQA4MI
 							
 							if (excelSheet != null)
 							{
-	        					Marshal.FinalReleaseComObject(excelSheet);
+	        					if (Marshal.IsComObject(excelSheet)) Marshal.FinalReleaseComObject(excelSheet);
 	        				}
 				        	if (excelWB != null)
 				        	{
 				        		excelWB.Close(false, Type.Missing, Type.Missing);
-								Marshal.FinalReleaseComObject(excelWB);
+								if (Marshal.IsComObject(excelWB)) Marshal.FinalReleaseComObject(excelWB);
 							}
 				        	if (excelObj != null)
 				        	{
 				        		excelObj.Quit();
-								Marshal.FinalReleaseComObject(excelObj);
+								if (Marshal.IsComObject(excelObj)) Marshal.FinalReleaseComObject(excelObj);
 							}
 
 							return;
