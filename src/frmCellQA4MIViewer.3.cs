@@ -1067,9 +1067,8 @@ namespace CellQA4MI
 
 
         /// <summary>
-        /// The distance map is median-filtered and flattened row-major. The managed watershed's
-        /// labels are copied row-major into distanceMap2, which is reshaped back to [height,
-        /// width].
+        /// The distance map is median-filtered, and the managed watershed labels it with the
+        /// result indexed [height, width].
         /// </summary>
         private int[,] segmentateImage(int[,] openedImage, System.Drawing.Size xydim, int sens)
         {
@@ -1078,31 +1077,8 @@ namespace CellQA4MI
             imageDist = imageDistanceMap(openedImage, xydim.Width, xydim.Height);
             imageDist = medianRoot(imageDist, xydim.Width, xydim.Height);
 
-            int[] distanceMap = new int[xydim.Height * xydim.Width];
-            int[] distanceMap2 = new int[xydim.Height * xydim.Width];
-            long k = 0;
-            for (int i = 0; i < xydim.Height; i++)
-            {
-                for (int j = 0; j < xydim.Width; j++)
-                {
-                    distanceMap[k] = imageDist[i, j];
-                    k++;
-                }
-            }
-            Buffer.BlockCopy(Watershed(imageDist, xydim.Width, xydim.Height, sens), 0, distanceMap2, 0, distanceMap2.Length * sizeof(int));
+            int[,] segmentedImg2d = Watershed(imageDist, xydim.Width, xydim.Height, sens);
             imageDist = null;
-            k = 0;
-            int[,] segmentedImg2d = new int[xydim.Height, xydim.Width];
-            for (int i = 0; i < xydim.Height; i++)
-            {
-                for (int j = 0; j < xydim.Width; j++)
-                {
-                    segmentedImg2d[i, j] = distanceMap2[k];
-                    k++;
-                }
-            }
-                distanceMap = null;
-                distanceMap2 = null;
                 this.printEndMethodInfo("End: segment", startTime);
 
             return segmentedImg2d;
