@@ -163,9 +163,9 @@ namespace CellQA4MI
             saveFileDialog1.FilterIndex = 1;
             saveFileDialog1.RestoreDirectory = true;
 
-            // The name is lowercased first so that ".TIF" also matches the ".tif" replacement
+            // The file name is lowercased first so that ".TIF" also matches the ".tif" replacement
             // below.
-            saveFileDialog1.FileName = ofdOpenData.FileName.ToLower();
+            saveFileDialog1.FileName = lowerCaseFileName(ofdOpenData.FileName);
             saveFileDialog1.FileName = saveFileDialog1.FileName.Replace(".tif", "_anal.tif");
 
             if (saveFileDialog1.ShowDialog() == DialogResult.OK)
@@ -212,7 +212,7 @@ namespace CellQA4MI
             saveFileDialog1.FilterIndex = 1;
             saveFileDialog1.RestoreDirectory = true;
 
-            saveFileDialog1.FileName = ofdOpenData.FileName.ToLower();
+            saveFileDialog1.FileName = lowerCaseFileName(ofdOpenData.FileName);
             saveFileDialog1.FileName = saveFileDialog1.FileName.Replace(".tif", "_anal.xls");
 
             if (saveFileDialog1.ShowDialog() == DialogResult.OK)
@@ -526,7 +526,7 @@ namespace CellQA4MI
                 createImage4Screen(bmpResultGlobal.bmpReResult, globalDataMeasures.arrayDataMeasures);
 
                 /******* save bitmap *******/
-                string tmpFileName = fileName.ToLower();
+                string tmpFileName = lowerCaseFileName(fileName);
                 tmpFileName = tmpFileName.Replace(".tif", "_anal.tif"); // In batch all file are saved
                 try
                 {
@@ -541,7 +541,7 @@ namespace CellQA4MI
                 }
 
                 // Save .dat file
-                tmpFileName = fileName.ToLower();
+                tmpFileName = lowerCaseFileName(fileName);
                 tmpFileName = tmpFileName.Replace(".tif", "_analWS.dat");
                 if (writeIntArrayToFile(tmpFileName, waterShedResultGlobal.waterShedResult, xydim) == false)
                 {
@@ -550,7 +550,7 @@ namespace CellQA4MI
                 }
 
                 /******* save to excel ********/
-                tmpFileName = fileName.ToLower(); // All file are saved
+                tmpFileName = lowerCaseFileName(fileName); // All file are saved
                 tmpFileName = tmpFileName.Replace(".tif", "_anal.xls");
 
                 if (saveExcel(tmpFileName, 1) == false)
@@ -560,7 +560,7 @@ namespace CellQA4MI
                 }
 
                 /* write .dat file */
-                tmpFileName = fileName.ToLower();
+                tmpFileName = lowerCaseFileName(fileName);
                 tmpFileName = tmpFileName.Replace(".tif", "_anal.dat");
                 try
                 {
@@ -591,8 +591,8 @@ namespace CellQA4MI
             count = 0;
             foreach (string fileName in filesToModify)
             {
-                // The names are lowercased to match the lowercased output names derived above.
-                fnames[count] = fileName.ToLower();
+                // The file names are lowercased to match the output names derived above.
+                fnames[count] = lowerCaseFileName(fileName);
                 count++;
             }
 
@@ -819,6 +819,12 @@ namespace CellQA4MI
             MemoryStream ms = new MemoryStream(bytesIn);
             Image returnImage = Image.FromStream(ms);
             return returnImage;
+        }
+
+        // Result files take the stack's file name lowercased; the folder keeps its case.
+        private string lowerCaseFileName(string path)
+        {
+            return Path.Combine(Path.GetDirectoryName(path), Path.GetFileName(path).ToLower());
         }
 
     }

@@ -516,7 +516,7 @@ namespace CellQA4MI
         {
             bool output = false;
 
-            string shortFilename = fileName.Remove(0, fileName.LastIndexOf("\\") + 1);
+            string shortFilename = fileName.Remove(0, fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
             shortFilename = shortFilename.Replace("_anal.cvs", "");
             shortFilename = shortFilename.ToLower();
 
@@ -534,7 +534,7 @@ namespace CellQA4MI
             Worksheet worksheet;
 
             // Shorten name to write only the filename without the path or extension
-            string shortFilename = fileName.Remove(0, fileName.LastIndexOf("\\") + 1);
+            string shortFilename = fileName.Remove(0, fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
             shortFilename = shortFilename.Replace("_anal.xls", "");
             shortFilename = shortFilename.ToLower();
             // End of shortening
@@ -637,7 +637,7 @@ namespace CellQA4MI
             Workbook workbooks;
             Worksheet worksheet;
             // Shorten name to write only the filename without the path or extension
-            string shortFilename = filename.Remove(0, filename.LastIndexOf("\\") + 1);
+            string shortFilename = filename.Remove(0, filename.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
             shortFilename = shortFilename.Replace(".tif","");
             shortFilename = shortFilename.ToLower();
             // End of shortening

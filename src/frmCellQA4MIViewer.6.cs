@@ -173,7 +173,7 @@ namespace CellQA4MI
 				int previousRow = 1;
                 foreach (string file in files)
 				{
-					string filen = file.ToLower();             
+					string filen = lowerCaseFileName(file);             
 					Microsoft.Office.Interop.Excel.Application tempApp  = new Microsoft.Office.Interop.Excel.Application();
 					tempApp.Visible = false;
                     tempApp.UserControl = false;
@@ -182,8 +182,8 @@ namespace CellQA4MI
 					Microsoft.Office.Interop.Excel.Worksheet tempWs = null;
 					try
 					{
-						// The path is the lower-cased image path with ".tif" replaced by
-						// "_anal.xls". Any ".tif" inside a folder name is replaced too. The
+						// The path is the image path with its file name lower-cased and ".tif"
+						// replaced by "_anal.xls". Any ".tif" inside a folder name is replaced too. The
 						// workbook opens read-only, so it is never changed by this step.
 						wb = tempApp.Workbooks.Open(filen.Replace(".tif", "_anal.xls"), 0, true, 5, "", "", true, Microsoft.Office.Interop.Excel.XlPlatform.xlWindows, "\t", false, false, 0, true, 1, 0);
                         tempWs = (Microsoft.Office.Interop.Excel.Worksheet)wb.Worksheets[1];

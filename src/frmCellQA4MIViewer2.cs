@@ -194,8 +194,8 @@ namespace CellQA4MI
 					viewToolStripMenuItem.Enabled = false;
 					
 					//Read Excell - *_Anal.xls
-					string filenameOpenData = ofdOpenData.FileName.ToLower();
-					// Result files sit beside the stack and share its lower-cased base name, so
+					string filenameOpenData = lowerCaseFileName(ofdOpenData.FileName);
+					// Result files sit beside the stack and share its lower-cased file name, so
 					// "Stack.TIF" maps to "stack_anal.tif" and "stack_anal.xls".
 					String analYzedTiff = filenameOpenData.Replace(".tif", "") + "_anal.tif";
 					

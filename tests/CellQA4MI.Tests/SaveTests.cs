@@ -11,11 +11,11 @@ namespace CellQA4MI.Tests
 {
     /// <summary>
     /// Saving, reopening and the batch, through the form's own methods behind their dialogs,
-    /// with Excel's stand-in. Stacks are copied to a lower-case temporary folder.
+    /// with Excel's stand-in. Stacks are copied to a temporary folder whose name has capitals.
     /// </summary>
     public class SaveTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "cellqa4mi-" + Guid.NewGuid().ToString("n"));
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "CellQA4MI-" + Guid.NewGuid().ToString("n"));
 
         public SaveTests()
         {
@@ -90,6 +90,7 @@ namespace CellQA4MI.Tests
             object[] saved = Measures().ToArray();
             string sheet = Path.Combine(folder, "touching_anal.xls");
             Assert.True((bool)form.Call("saveExcel", sheet, 1));
+            Assert.Equal("touching", File.ReadAllLines(sheet)[1].Split('\t')[42]);
 
             frmCellQA4MIViewer reopened = MainWindow(null);
             Assert.True((bool)reopened.Call("readExcelCell", Open(sheet)));
@@ -141,7 +142,11 @@ namespace CellQA4MI.Tests
             }
             string combined = Path.Combine(folder, "all.xls");
             string[] stacks = { Path.Combine(folder, "three.tif"), Path.Combine(folder, "touching.tif") };
-            Assert.True((bool)form.Call("writeExcelAll", combined, stacks));
+            using (MessageBoxes boxes = new MessageBoxes())
+            {
+                Assert.True((bool)form.Call("writeExcelAll", combined, stacks));
+                Assert.Empty(boxes.Texts);
+            }
 
             string[][] rows = File.ReadAllLines(combined).Select(line => line.Split('\t')).ToArray();
             Assert.Equal("Structure", rows[1][0]);
