@@ -592,7 +592,7 @@ class TestObject
     public TestObject(string methodname, DateTime end) 
     {
         this.methodname = methodname;
-        this.end = DateTime.Now;
+        this.end = end;
     
     }
 }

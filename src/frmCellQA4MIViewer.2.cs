@@ -198,8 +198,8 @@ namespace CellQA4MI
                 return; // Cancel everything
             }
 
-            // Save .dat file
-            if (writeIntArrayToFile(saveFileDialog1.FileName.Replace("_anal.tif", "_analWS.dat"), waterShedResultGlobal.waterShedResult, xydim) == false)
+            // Save .dat file: "x_anal.tif" gives "x_analWS.dat", and any other chosen name "nameWS.dat"
+            if (writeIntArrayToFile(Path.ChangeExtension(saveFileDialog1.FileName, null) + "WS.dat", waterShedResultGlobal.waterShedResult, xydim) == false)
             {
                 MessageBox.Show("Cannot save .dat file!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
@@ -538,6 +538,7 @@ namespace CellQA4MI
                 {
                     MessageBox.Show("Cannot save .tif file!\n" + ex, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Application.Exit();
+                    return;
                 }
 
                 // Save .dat file
@@ -547,6 +548,7 @@ namespace CellQA4MI
                 {
                     MessageBox.Show("Cannot save .dat file!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Application.Exit();
+                    return;
                 }
 
                 /******* save to excel ********/
@@ -557,6 +559,7 @@ namespace CellQA4MI
                 {
                     MessageBox.Show("Excel could not be started!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Application.Exit();
+                    return;
                 }
 
                 /* write .dat file */
@@ -579,6 +582,7 @@ namespace CellQA4MI
                 {
                     MessageBox.Show("Cannot save .dat file!\n" + ex, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Application.Exit();
+                    return;
                 }
                 count++;
             }
@@ -693,6 +697,7 @@ namespace CellQA4MI
             long numBytes = objFSinfo.Length;
 
             inBytes = binreader.ReadBytes((int)numBytes);
+            binreader.Close(); // Closes the stream too
 
             // Convert
             for (int y = 0; y < dim.Height; y++)

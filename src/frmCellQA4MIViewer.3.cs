@@ -46,8 +46,8 @@ namespace CellQA4MI
 
 
         /// <summary>
-        /// This concatenates every page of a multi-page image as 24bpp rows, stride padding
-        /// included. The buffer is sized from the first page, so all pages must share its size. It
+        /// This concatenates every page of a multi-page image as 24bpp rows, without the stride
+        /// padding. The buffer is sized from the first page, so all pages must share its size. It
         /// returns null when frameCount is 0.
         /// </summary>
         private byte[] ConvertBitmap(Bitmap bitmap, int frameCount)
@@ -72,10 +72,11 @@ namespace CellQA4MI
                             ImageLockMode.ReadOnly,
                             PixelFormat.Format24bppRgb);
 
-                        sAux = bitmapData.Height * bitmapData.Stride;
+                        sAux = bitmapData.Height * bitmapData.Width * 3;
 
                         bitmapPixels = new byte[sAux];
-                        Marshal.Copy(bitmapData.Scan0, bitmapPixels, 0, sAux);
+                        for (int y = 0; y < bitmapData.Height; y++)
+                            Marshal.Copy(bitmapData.Scan0 + y * bitmapData.Stride, bitmapPixels, y * bitmapData.Width * 3, bitmapData.Width * 3);
 
                         if (!firstCopy)
                         {
@@ -248,20 +249,20 @@ namespace CellQA4MI
                     }
                 }
             }
-            // The flat copy places rows correctly only when the bitmap stride equals Width*3, that
-            // is, when Width*3 is a multiple of 4.
+            // The rows are copied one at a time, because the bitmap pads each row to a multiple
+            // of 4 bytes.
             Bitmap bmp = new Bitmap(dim.Width, dim.Height, PixelFormat.Format24bppRgb);
             BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
 
-            Marshal.Copy(rgbValues, 0, bmpData.Scan0, rgbValues.Length);
+            for (int y = 0; y < dim.Height; y++)
+                Marshal.Copy(rgbValues, y * dim.Width * 3, bmpData.Scan0 + y * bmpData.Stride, dim.Width * 3);
             bmp.UnlockBits(bmpData);
             return bmp;
         }
 
 
         /// <summary>
-        /// This draws any positive data pixel as mid-gray (128) on black. The flat copy has the
-        /// same stride-equals-Width*3 precondition.
+        /// This draws any positive data pixel as mid-gray (128) on black.
         /// </summary>
         public System.Drawing.Bitmap byteToBitmap(int[,] data, System.Drawing.Size dim)
         {
@@ -296,7 +297,8 @@ namespace CellQA4MI
             Bitmap bmp = new Bitmap(dim.Width, dim.Height, PixelFormat.Format24bppRgb);
             BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
 
-            Marshal.Copy(rgbValues, 0, bmpData.Scan0, rgbValues.Length);
+            for (int y = 0; y < dim.Height; y++)
+                Marshal.Copy(rgbValues, y * dim.Width * 3, bmpData.Scan0 + y * bmpData.Stride, dim.Width * 3);
             bmp.UnlockBits(bmpData);
             return bmp;
         }
@@ -328,7 +330,8 @@ namespace CellQA4MI
             Bitmap bmp = new Bitmap(dim.Width, dim.Height, PixelFormat.Format24bppRgb);
             BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
 
-            Marshal.Copy(rgbValues, 0, bmpData.Scan0, rgbValues.Length);
+            for (int y = 0; y < dim.Height; y++)
+                Marshal.Copy(rgbValues, y * dim.Width * 3, bmpData.Scan0 + y * bmpData.Stride, dim.Width * 3);
             bmp.UnlockBits(bmpData);
             return bmp;
         }
@@ -342,6 +345,7 @@ namespace CellQA4MI
         private void createImage4Screen(Bitmap inputImage, List<dataMeasures> measures)
         {
             System.Drawing.Graphics graph = Graphics.FromImage(inputImage);
+            System.Drawing.Font labelFont = new System.Drawing.Font("Arial", 10);
             int measure = 1;
             int x, y;
             int x1, y1;
@@ -359,7 +363,7 @@ namespace CellQA4MI
                     {
                         y -= 12;
                     }
-                    graph.DrawString(measure.ToString(), new System.Drawing.Font("Arial", 10), Brushes.Tomato, new PointF(x, y));
+                    graph.DrawString(measure.ToString(), labelFont, Brushes.Tomato, new PointF(x, y));
                 }
                 else
                 {
@@ -377,19 +381,19 @@ namespace CellQA4MI
                             {
                                 y1 -= 12;
                             }
-                            graph.DrawString(measure.ToString(), new System.Drawing.Font("Arial", 10), Brushes.YellowGreen, new PointF(x1, y1));
+                            graph.DrawString(measure.ToString(), labelFont, Brushes.YellowGreen, new PointF(x1, y1));
                         }
                     }
                     else
                     {
-                            graph.DrawString(measure.ToString(),new System.Drawing.Font("Arial", 10), Brushes.Black, new PointF(dataMs.CenterOfMass.X, dataMs.CenterOfMass.Y));
+                            graph.DrawString(measure.ToString(), labelFont, Brushes.Black, new PointF(dataMs.CenterOfMass.X, dataMs.CenterOfMass.Y));
                         
                     }
                 }
                 measure++;
             }
-            // The Graphics object is disposed here, but the Font objects are created per label and
-            // not disposed.
+            // The Graphics object and the one Font used for every label are disposed here.
+            labelFont.Dispose();
             graph.Dispose();
         }
 
@@ -798,33 +802,33 @@ namespace CellQA4MI
         {
             int[,] result = new int[imaSize.Height, imaSize.Width];
             int redChannel = 1, greenChannel = 1, blueChannel = 1;
-            int nonChosen = 0;
+            int chosen = 3;
             if (!red)
             {
                 redChannel = 0;
-                nonChosen++;
+                chosen--;
             }
             if (!green)
             {
                 greenChannel = 0;
-                nonChosen++;
+                chosen--;
             }
             if (!blue)
             {
                 blueChannel = 0;
-                nonChosen++;
+                chosen--;
             }
-            // When every channel is chosen, nonChosen is forced to 1 so the division below cannot
+            // When no channel is chosen, chosen is forced to 1 so the division below cannot
             // divide by zero.
-            if (nonChosen == 0)
+            if (chosen == 0)
             {
-                nonChosen = 1;
+                chosen = 1;
             }
             for (int y = 0; y < imaSize.Height; y++)
             {
                 for (int x = 0; x < imaSize.Width; x++)
                 {
-                    result[y, x] = (int)(Math.Round(((float)rIma[y, x] * redChannel + (float)gIma[y, x] * greenChannel + (float)bIma[y, x] * blueChannel)) / nonChosen);
+                    result[y, x] = (int)(Math.Round(((float)rIma[y, x] * redChannel + (float)gIma[y, x] * greenChannel + (float)bIma[y, x] * blueChannel)) / chosen);
                 }
             }
             return result;
@@ -1272,6 +1276,7 @@ namespace CellQA4MI
                         }
                     }
                 }
+                im = (int[,])out_img.Clone(); // The next pass reads this pass's result
             }
             return out_img;
         }

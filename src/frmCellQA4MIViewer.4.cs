@@ -34,8 +34,7 @@ namespace CellQA4MI
                 }
             }
 
-            // Each pass reads im and not out_im, so repeating ntimes gives the same result as a
-            // single pass.
+            // Each pass reads im, which then takes the pass's result for the next pass.
             for (n = 0; n < ntimes; n++)
             {
                 for (y = 0; y < ydim; y++)
@@ -63,6 +62,7 @@ namespace CellQA4MI
                         }
                     }
                 }
+                im = (int[,])out_im.Clone();
             }
             return out_im;
         }
@@ -101,7 +101,6 @@ namespace CellQA4MI
                 {
                     // Labels 0 and 1 are skipped; the component holding the top-left background
                     // pixel normally receives label 1 and is taken to be the outer background.
-                    // Label 0 also covers whatever the labeller leaves unlabelled.
                     if (cim[y, x] > 1 && csize[cim[y, x]] <= maxSize)
                     {
                         inv_im[y, x] = 1;
@@ -186,11 +185,10 @@ namespace CellQA4MI
                 }
             }
 
-            // Provisional label 0 is handed out first but reads as "unlabelled", because the
-            // neighbour test only accepts out_im > 0 and the final pass skips zeros; the first
-            // foreground pixel therefore ends as background.
+            // Provisional labels start at 1, because 0 reads as "unlabelled": the neighbour test
+            // only accepts out_im > 0 and the final pass skips zeros.
             table = new int[tablelen];
-            lab = 0;
+            lab = 1;
 
             for (y = 0; y < ydim; y++)
             {
@@ -278,10 +276,13 @@ namespace CellQA4MI
                                 out_im[y, x] = cn[0];
                                 break;
 
-                            // Every other neighbour root is redirected to the smallest label,
-                            // which keeps table entries pointing to labels no larger than
-                            // themselves, so the chains followed below end at a root.
+                            // Each neighbour label is first followed to its root, and every
+                            // other root is redirected to the smallest one, which keeps table
+                            // entries pointing to labels no larger than themselves, so the chains
+                            // followed below end at a root.
                             default: // several neighbors, so use the smallest label and merge the others into it
+                                for (i = 0; i < count; i++)
+                                    while (table[cn[i]] != cn[i]) cn[i] = table[cn[i]];
                                 minLab = cn[0];
                                 for (i = 0; i < count; i++)
                                     if (cn[i] < minLab) minLab = cn[i];
@@ -360,7 +361,7 @@ namespace CellQA4MI
             int se2 = (int)Math.Floor((double)(se/2));           //! distance from the square structuring element's center to an edge
             int x, y, ii, jj, fnd;
             int[,] turnBlackBit, out_im;
-            int[,] SEfilt = new int[se,se];
+            int[,] SEfilt = new int[2 * se2 + 1, 2 * se2 + 1];
             for (ii = -se2; ii <= se2; ii++)
             {
                 for (jj = -se2; jj <= se2; jj++)
@@ -416,7 +417,7 @@ namespace CellQA4MI
             int x, y, ii, jj, fnd;
             int[,] SEfilt, out_im;
 
-            SEfilt = new int[se,se];
+            SEfilt = new int[2 * se2 + 1, 2 * se2 + 1];
             for (ii = -se2; ii <= se2; ii++)
             {
                 for (jj = -se2; jj <= se2; jj++)
@@ -438,13 +439,11 @@ namespace CellQA4MI
                     {
                         for (jj = -se2; jj <= se2; jj++)
                         {
-                            // A zero under either a disk or a non-disk position clears the pixel,
-                            // so the erosion acts over the full square window and not only the
-                            // disk. Out-of-bounds positions are ignored, so the edges do not erode
-                            // the object by themselves.
+                            // A zero under a disk position clears the pixel. Out-of-bounds
+                            // positions are ignored, so the edges do not erode the object by
+                            // themselves.
                             if (y+ii >= 0 && y+ii < ydim && x+jj >=0 && x+jj < xdim &&
-                                ((SEfilt[ii + se2, jj + se2] == tval && data[y + ii, x + jj] == 0) ||
-                                (SEfilt[ii + se2, jj + se2] == othval && data[y + ii, x + jj] == 0)))
+                                (SEfilt[ii + se2, jj + se2] == tval && data[y + ii, x + jj] == 0))
                                 fnd = 0;
                         }
                     }
@@ -548,7 +547,7 @@ namespace CellQA4MI
 
             histogram = getHistogram(data, imSze);
             newHistogram = smoothHistogram(histogram);
-            for (int runs = 5; runs < 255; runs++)
+            for (int runs = 5; runs < 252; runs++) // Bins 0..251 are smoothed
             {
                 deriv = (newHistogram[runs] - newHistogram[runs - 3]) / 3;
                 if (deriv > localZero && deriv < 0)
@@ -844,7 +843,7 @@ namespace CellQA4MI
         /// </summary>
         private int[,] normalizeImage(int[,] img, Size dim, int frame)
         {
-            int aveMin = 255, aveMax = 0;
+            int aveMin = int.MaxValue, aveMax = 0;
 
             int[,] image = new int[dim.Height, dim.Width]; //return array
 
@@ -1137,11 +1136,11 @@ namespace CellQA4MI
 
                 for (i = 3; i < length - 3; i++)
                 {
-                    sig1d[i] = sig1d[i - 1] - sig[i - 3] / 5 + sig[i + 3] / 5;
+                    sig1d[i] = sig1d[i - 1] - sig[i - 3] / 5 + sig[i + 2] / 5;
                 }
-                sig1d[length - 3] = sig1d[length - 4] - sig[length - 6] / 5 + sig[0] / 5;
-                sig1d[length - 2] = sig1d[length - 3] - sig[length - 5] / 5 + sig[1] / 5;
-                sig1d[length - 1] = sig1d[length - 2] - sig[length - 4] / 5 + sig[2] / 5;
+                sig1d[length - 3] = sig1d[length - 4] - sig[length - 6] / 5 + sig[length - 1] / 5;
+                sig1d[length - 2] = sig1d[length - 3] - sig[length - 5] / 5 + sig[0] / 5;
+                sig1d[length - 1] = sig1d[length - 2] - sig[length - 4] / 5 + sig[1] / 5;
             }
             return sig1d;
         }
@@ -1259,14 +1258,14 @@ namespace CellQA4MI
         }
 
         /// <summary>
-        /// Checks rows 1 and ydim-1, then columns 1 and xdim-1, for the label. Each break leaves
+        /// Checks rows 0 and ydim-1, then columns 0 and xdim-1, for the label. Each break leaves
         /// only the inner loop.
         /// </summary>
         private bool getIsOut(int[,] im, int xdim, int ydim, int index)
         {
             int x, y;
             bool isOut = false;
-            for (y = 1; y < ydim; y += ydim - 2)
+            for (y = 0; y < ydim; y += ydim - 1)
             {
                 for (x = 0; x < xdim; x++)
                 {
@@ -1279,7 +1278,7 @@ namespace CellQA4MI
             }
             for (y = 0; y < ydim; y++)
             {
-                for (x = 1; x < xdim; x += xdim - 2)
+                for (x = 0; x < xdim; x += xdim - 1)
                 {
                     if (im[y, x] == index)
                     {
@@ -1374,14 +1373,12 @@ namespace CellQA4MI
                     }
                     else
                     {
-                        // count is only reset when it falls outside 3..6, so it can carry into the
-                        // next run.
+                        // A run of 3..6 samples is counted, and every run ends with count reset.
                         if (count > 2 && count < 7)
                         {
                             if (inVal) numAppend++;
                         }
-                        else
-                            count = 0;
+                        count = 0;
                         inVal = false;
                     }
                 }

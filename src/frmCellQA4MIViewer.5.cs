@@ -591,6 +591,9 @@ namespace CellQA4MI
                 {
                     MessageBox.Show("Could not save Excel file!\n" + err, "Error", 
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    workbooks.Close(false, Type.Missing, Type.Missing);
+                    xlApp.Quit();
+                    ResetCurrentCulture();
                     return false;
                 }
 
@@ -636,8 +639,10 @@ namespace CellQA4MI
 
             Workbook workbooks;
             Worksheet worksheet;
-            // Shorten name to write only the filename without the path or extension
-            string shortFilename = filename.Remove(0, filename.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
+            // Shorten name to write only the filename without the path or extension (none when
+            // filename is null)
+            string shortFilename = filename ?? "";
+            shortFilename = shortFilename.Remove(0, shortFilename.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
             shortFilename = shortFilename.Replace(".tif","");
             shortFilename = shortFilename.ToLower();
             // End of shortening

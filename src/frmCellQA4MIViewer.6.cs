@@ -134,13 +134,9 @@ namespace CellQA4MI
 				{
                     ws.Cells[i, mIndex] = part.ToString();
 				}
-				// When the underscore is the last character, nothing is removed and the name keeps
-				// its underscore. The loop then exits only through the mIndex limit below, so that
-				// limit is what stops it from running forever.
-				if (part.Length + 1 < onlyFileName.Length)
-				{
-					onlyFileName = onlyFileName.Remove(0, part.Length + 1);
-				}
+				// When the underscore is the last character, the name becomes empty and the loop
+				// ends.
+				onlyFileName = onlyFileName.Remove(0, part.Length + 1);
 				mIndex++;
 				// Stops once column 55 has been filled. Later tokens of a long name are dropped.
 				if (mIndex > 55)
@@ -154,8 +150,7 @@ namespace CellQA4MI
         {
             DateTime startTime = printBeginMethodInfo("writeExcelAll", false);
             int row = 2;
-            // The culture is switched for the whole export. ResetCurrentCulture is reached only on
-            // the success path; the early returns skip it.
+            // The culture is switched for the whole export and reset before every return.
             SetNewCurrentCulture();
             Microsoft.Office.Interop.Excel.Application app = new Microsoft.Office.Interop.Excel.Application();
             // With no file list, only a single block is written, at row 1 with index 1 of 1.
@@ -164,6 +159,7 @@ namespace CellQA4MI
 				app = writeExistingExcel(app, excelName, null, 1, 1, 1);
 				if (app == null)
 				{
+					ResetCurrentCulture();
 					return false;
 				}
 			}
@@ -210,6 +206,9 @@ namespace CellQA4MI
                              tempApp.Quit();
                              if (Marshal.IsComObject(tempApp)) Marshal.FinalReleaseComObject(tempApp);
                          }
+                         app.Quit();
+                         if (Marshal.IsComObject(app)) Marshal.FinalReleaseComObject(app);
+                         ResetCurrentCulture();
 						return false;
 					}
 					// readExcelCell must fill globalDataMeasures before writeExistingExcel runs,
@@ -233,16 +232,23 @@ namespace CellQA4MI
                             tempApp.Quit();
                             if (Marshal.IsComObject(tempApp)) Marshal.FinalReleaseComObject(tempApp);
                         }
+                        app.Quit();
+                        if (Marshal.IsComObject(app)) Marshal.FinalReleaseComObject(app);
+                        ResetCurrentCulture();
                         return false;
 					}
-					// The temporary Excel instance is quit here, but tempWs, wb and tempApp are
-					// not released with FinalReleaseComObject on this success path.
+					// The temporary Excel instance is quit and its objects released here.
+					if (Marshal.IsComObject(tempWs)) Marshal.FinalReleaseComObject(tempWs);
+					wb.Close(false, Type.Missing, Type.Missing);
+					if (Marshal.IsComObject(wb)) Marshal.FinalReleaseComObject(wb);
 					tempApp.Quit();
+					if (Marshal.IsComObject(tempApp)) Marshal.FinalReleaseComObject(tempApp);
 					// writeExistingExcel receives the original path, not the lower-cased filen. It
 					// returns null on failure, which ends the whole merge with false.
 					app = writeExistingExcel(app, excelName, file, row, fileIndex, files.Length);
 					if (app == null)
 					{
+						ResetCurrentCulture();
 						return false;
 					}
 					previousRow = row;
@@ -262,6 +268,7 @@ namespace CellQA4MI
 			}
 			if (app == null)
 			{
+				ResetCurrentCulture();
 				return false;
 			}
 			GC.Collect();

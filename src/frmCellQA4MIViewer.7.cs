@@ -496,6 +496,7 @@ namespace CellQA4MI
                 if (frmCellQA4MIViewer.globalDataMeasures.arrayDataMeasures != null)
                 {
                     Graphics drawVictims = Graphics.FromImage(frmCellQA4MIViewer.bmpResultGlobal.bmpReResult);
+                    Font labelFont = new Font("Arial", 10);
                     foreach (frmCellQA4MIViewer.dataMeasures structureElement in frmCellQA4MIViewer.globalDataMeasures.arrayDataMeasures)
                     {
                         centerX = structureElement.CenterOfMass.X;
@@ -536,7 +537,7 @@ namespace CellQA4MI
                             {
                                 centerY = centerY - 12;
                             }
-                            drawVictims.DrawString(structure.ToString(), new Font("Arial", 10),
+                            drawVictims.DrawString(structure.ToString(), labelFont,
                                                    Brushes.YellowGreen, new PointF(centerX, centerY));
                             structElement.IsSmall = true;
                             // The changed element is stored back into the list at its own index,
@@ -553,7 +554,7 @@ namespace CellQA4MI
                             {
                                 centerY = centerY - 12;
                             }
-                            drawVictims.DrawString(structure.ToString(), new Font("Arial", 10),
+                            drawVictims.DrawString(structure.ToString(), labelFont,
                                                    Brushes.Black, new PointF(centerX, centerY));
                             structElement.IsSmall = false;
                             frmCellQA4MIViewer.globalDataMeasures.arrayDataMeasures[structure - 1] = structElement;
@@ -565,8 +566,9 @@ namespace CellQA4MI
                         // currently shows.
                         frmCellQA4MIViewer.userReDrawGlobal.userReDraw = true;
                         frmCellQA4MIViewer.bmpResultGlobal.bmpReResult = (Bitmap)this.picShowData.Image;
-                        drawVictims.Dispose();
                     }
+                    labelFont.Dispose();
+                    drawVictims.Dispose();
                 }
 
             }

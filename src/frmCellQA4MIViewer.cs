@@ -67,8 +67,6 @@
                     menuChecks.Measure = "HIGH";
                 }
 
-                mainMenu.Enabled = false;
-
                 // The allowed limits are inclusive. For example, 2 and 50 are accepted for
                 // sensitivity, and 2 and 9999 for the smallest area.
                 if (sensitivityGlobal.sensitivity < 2 || sensitivityGlobal.sensitivity > 50)
@@ -88,6 +86,10 @@
                     MessageBox.Show("At least one of the channels must be selected for analysis!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
+
+                // The menu is disabled only once the settings are accepted, so a refusal leaves
+                // it usable.
+                mainMenu.Enabled = false;
 
                 byte[] ARGBValues_I = null;
                 int[,,] mRGB_I = null;
@@ -123,6 +125,7 @@
                     progressBar1.Enabled = true;
                     progressBar1.Value = 1;
                     progressBar1.Refresh();
+                    btnAnalyze.Enabled = false;
                     btnBatch.Enabled = false;
                     btnSave.Enabled = false;
                     btnSelectData.Enabled = false;

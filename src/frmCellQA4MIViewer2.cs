@@ -210,12 +210,13 @@ namespace CellQA4MI
 						Image bmp = null;
 						try
 						{
-							// The file is read through an explicit stream that is closed straight
-							// after decoding, and the decoded image is copied into a new Bitmap
-							// below.
-							FileStream fs = new FileStream(analYzedTiff, FileMode.Open);
-							bmp = Image.FromStream(fs);
-							fs.Close();
+							// The file is read through an explicit read-only stream, and the decoded
+							// image is copied into a new Bitmap before the stream is closed.
+							using (FileStream fs = new FileStream(analYzedTiff, FileMode.Open, FileAccess.Read))
+							{
+								bmp = Image.FromStream(fs);
+								bmpResultGlobal.bmpReResult = new Bitmap(bmp);
+							}
 						}
 						catch (Exception e1)
 						{
@@ -226,8 +227,6 @@ namespace CellQA4MI
 							                MessageBoxIcon.Error);
 							return;
 						}
-						
-						bmpResultGlobal.bmpReResult = new Bitmap(bmp);
 
 						waterShedResultGlobal.waterShedResultGreen = imgMakeZero(xydim.Width, xydim.Height); //green = new int[xydim.Width, xydim.Height];
 						waterShedResultGlobal.waterShedResultRed = imgMakeZero(xydim.Width, xydim.Height); //red = new int[xydim.Width, xydim.Height];
@@ -310,6 +309,7 @@ namespace CellQA4MI
 				        		excelObj.Quit();
 								if (Marshal.IsComObject(excelObj)) Marshal.FinalReleaseComObject(excelObj);
 							}
+							ResetCurrentCulture();
 
 							return;
 						}

@@ -96,6 +96,86 @@ namespace CellQA4MI.Tests
                 Assert.StartsWith(message, Assert.Single(boxes.Texts));
             }
             Assert.False(form.Button("btnShowResults").Enabled);
+            Assert.True(form.Get<MenuStrip>("mainMenu").Enabled);
+        }
+
+        [Fact]
+        public void ASecondAnalyzeClickDuringTheRunIsIgnored()
+        {
+            frmCellQA4MIViewer form = MainWindow("three.tif");
+            bool clickedDuringRun = false;
+            using (Timer timer = new Timer { Interval = 1 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    if (!clickedDuringRun && form.Get<ProgressBar>("progressBar1").Value < 100)
+                    {
+                        clickedDuringRun = true;
+                        form.Button("btnAnalyze").PerformClick();
+                    }
+                };
+                timer.Start();
+                form.Analyze();
+            }
+            Assert.True(clickedDuringRun);
+            Assert.Equal(2, Application.OpenForms.OfType<frmCellQA4MIViewer>().Count());
+            Assert.Equal(3, Measures().Count);
+        }
+
+        [Fact]
+        public void AStackWhoseRowsArePaddedIsAnalyzedAndDrawnLikeItsUnpaddedTwin()
+        {
+            // narrow.tif is three.tif without its two rightmost, empty columns: 62 pixels of 3
+            // bytes fill no whole number of 4-byte words, so each bitmap row is padded.
+            MainWindow("three.tif").Analyze();
+            Point[] centres = Measures().Select(m => Measure<Point>(m, "CenterOfMass")).ToArray();
+            int[] areas = Measures().Select(m => Measure<int>(m, "Area")).ToArray();
+            Bitmap wide = new Bitmap(Global<Bitmap>("bmpResultGlobal", "bmpReResult"));
+
+            MainWindow("narrow.tif").Analyze();
+            Assert.Equal(centres, Measures().Select(m => Measure<Point>(m, "CenterOfMass")));
+            Assert.Equal(areas, Measures().Select(m => Measure<int>(m, "Area")));
+            Bitmap narrow = Global<Bitmap>("bmpResultGlobal", "bmpReResult");
+            Assert.Equal(62, narrow.Width);
+            for (int y = 0; y < 64; y++)
+            {
+                for (int x = 0; x < 62; x++)
+                {
+                    Assert.Equal(wide.GetPixel(x, y), narrow.GetPixel(x, y));
+                }
+            }
+        }
+
+        [Fact]
+        public void LabellingKeepsAnObjectWholeWhenItsLabelsMergeMoreThanOnce()
+        {
+            string[] rows = { "011011", "100101", "101111", "111100" };
+            int[,] image = new int[4, 6];
+            for (int y = 0; y < 4; y++)
+            {
+                for (int x = 0; x < 6; x++)
+                {
+                    image[y, x] = rows[y][x] - '0';
+                }
+            }
+            int[,] expected =
+            {
+                { 0, 1, 1, 0, 2, 2 },
+                { 2, 0, 0, 2, 0, 2 },
+                { 2, 0, 2, 2, 2, 2 },
+                { 2, 2, 2, 2, 0, 0 },
+            };
+            Assert.Equal(expected, (int[,])MainWindow(null).Call("conlab2d", image, 6, 4, 4));
+        }
+
+        [Fact]
+        public void AppendagesAreRunsOfThreeToSixRadiiWellAboveTheCore()
+        {
+            double[] radii = Enumerable.Repeat(10.0, 40).ToArray();
+            double[] core = Enumerable.Repeat(10.0, 40).ToArray();
+            radii[5] = radii[6] = radii[7] = radii[8] = 20; // an appendage
+            radii[20] = radii[21] = 20; // too short to be one
+            Assert.Equal(1, (int)MainWindow(null).Call("getAppendageNumber", radii, core));
         }
 
         [Fact]

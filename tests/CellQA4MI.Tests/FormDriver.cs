@@ -172,4 +172,36 @@ namespace CellQA4MI.Tests
             timer.Dispose();
         }
     }
+
+    /// <summary>
+    /// Answers the open and save dialogs shown while it lives with the given file names in turn,
+    /// as a user types a name and presses the dialog's button. Mono's dialog form knows its owner.
+    /// </summary>
+    sealed class FileDialogs : IDisposable
+    {
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        private readonly Timer timer = new Timer { Interval = 200 };
+
+        public FileDialogs(params string[] answers)
+        {
+            Queue<string> names = new Queue<string>(answers);
+            timer.Tick += (sender, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible);
+                if (form == null || names.Count == 0)
+                {
+                    return;
+                }
+                object dialog = form.GetType().GetField("owner", Private).GetValue(form);
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Private).GetValue(dialog)).Text = names.Dequeue();
+                ((Button)typeof(FileDialog).GetField("openSaveButton", Private).GetValue(dialog)).PerformClick();
+            };
+            timer.Start();
+        }
+
+        public void Dispose()
+        {
+            timer.Dispose();
+        }
+    }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Excel;
 using Xunit;
@@ -43,6 +45,46 @@ namespace CellQA4MI.Tests
         {
             Workbook book = new ApplicationClass().Workbooks.Open(file, 0, true, 5, "", "", true, XlPlatform.xlWindows, "\t", false, false, 0, true, 1, 0);
             return (Worksheet)book.Worksheets[1];
+        }
+
+        [Fact]
+        public void SaveUnderAnotherNameKeepsTheImageAndWritesTheLabelFileBesideIt()
+        {
+            frmCellQA4MIViewer form = Analyzed("one.tif");
+            string image = Path.Combine(folder, "result.tif");
+            using (new FileDialogs(image, Path.Combine(folder, "result.xls")))
+            using (MessageBoxes boxes = new MessageBoxes())
+            {
+                form.Button("btnSave").PerformClick();
+                Assert.Empty(boxes.Texts);
+            }
+            using (Image saved = Image.FromFile(image))
+            {
+                Assert.Equal(new Size(64, 64), saved.Size);
+            }
+            Assert.Equal(64 * 64, new FileInfo(Path.Combine(folder, "resultWS.dat")).Length);
+            Assert.True(File.Exists(Path.Combine(folder, "result.xls")));
+        }
+
+        [Fact]
+        public void AFailedSheetSaveSaysSoAndRestoresTheCulture()
+        {
+            frmCellQA4MIViewer form = Analyzed("one.tif");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (MessageBoxes boxes = new MessageBoxes())
+                {
+                    Assert.False((bool)form.Call("saveExcel", Path.Combine(folder, "missing", "one_anal.xls"), 1));
+                    Assert.StartsWith("Could not save Excel file!", Assert.Single(boxes.Texts));
+                }
+                Assert.Equal("de-DE", Thread.CurrentThread.CurrentCulture.Name);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
