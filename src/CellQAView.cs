@@ -356,11 +356,11 @@ namespace CellQA4MI
             }
         }
 
-        public class Form1 : Form
+        public class ZoomForm : Form
         {
             private System.ComponentModel.Container components = null;
 
-            public Form1()
+            public ZoomForm()
             {
                 //
                 // Required for Windows Form Designer support
@@ -380,21 +380,21 @@ namespace CellQA4MI
             private void InitializeComponent()
             {
                 //
-                // Form1
+                // ZoomForm
                 //
                 this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
                 this.ClientSize = new System.Drawing.Size(objectBitmapGlobal.objectBitmap.Size.Width + 394 + 6, Math.Max(objectBitmapGlobal.objectBitmap.Height + 6, 390));
                 this.Text = "GARRILIN Acca - Zoom";
-                this.Load += new System.EventHandler(this.Form1_Load);
+                this.Load += new System.EventHandler(this.ZoomForm_Load);
             }
 
-            private void Form1_Load(System.Object sender, System.EventArgs e)
+            private void ZoomForm_Load(System.Object sender, System.EventArgs e)
             {
                 // Without a current image the zoom window opens empty instead of failing.
-                if (frmCellQA4MIViewer.currrentImage != null)
+                if (frmCellQA4MIViewer.currentImage != null)
                 {
                     ZoomSelectorBox zoomSelectorBox = new ZoomSelectorBox();
-                    zoomSelectorBox.Image = (System.Drawing.Image)frmCellQA4MIViewer.currrentImage;
+                    zoomSelectorBox.Image = (System.Drawing.Image)frmCellQA4MIViewer.currentImage;
                     // The zoom view is built from the selector so it subscribes to its rectangle
                     // changes and takes the same image.
                     ZoomPictureBox zoomPictureBox = new ZoomPictureBox(zoomSelectorBox);

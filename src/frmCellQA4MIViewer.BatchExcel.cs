@@ -51,7 +51,7 @@ namespace CellQA4MI
             return ws;
         }
 
-        private int[] writeMeasrures2Excel(Microsoft.Office.Interop.Excel.Worksheet ws, List<dataMeasures> dataMeasures, int k, int n, string filen)
+        private int[] writeMeasures2Excel(Microsoft.Office.Interop.Excel.Worksheet ws, List<dataMeasures> dataMeasures, int k, int n, string filen)
         {
             int[] result = new int[2];
             // Iterates globalDataMeasures.arrayDataMeasures, not the dataMeasures parameter.

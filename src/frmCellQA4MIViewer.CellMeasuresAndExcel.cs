@@ -512,12 +512,12 @@ namespace CellQA4MI
             Thread.CurrentThread.CurrentCulture = oldCI;
         }
 
-        private bool saveCvs(string fileName, int startInd)
+        private bool saveCsv(string fileName, int startInd)
         {
             bool output = false;
 
             string shortFilename = fileName.Remove(0, fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
-            shortFilename = shortFilename.Replace("_anal.cvs", "");
+            shortFilename = shortFilename.Replace("_anal.csv", "");
             shortFilename = shortFilename.ToLower();
 
             return output;
@@ -530,7 +530,7 @@ namespace CellQA4MI
 
             SetNewCurrentCulture();
             Application xlApp = new ApplicationClass();
-            Workbook workbooks;
+            Workbook workbook;
             Worksheet worksheet;
 
             // Shorten name to write only the filename without the path or extension
@@ -550,8 +550,8 @@ namespace CellQA4MI
             xlApp.UserControl = false;
             xlApp.DisplayClipboardWindow = false;
 
-            workbooks = xlApp.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
-            worksheet = (Worksheet)workbooks.Worksheets[1];
+            workbook = xlApp.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
+            worksheet = (Worksheet)workbook.Worksheets[1];
 
             if (worksheet == null)
             {
@@ -571,7 +571,7 @@ namespace CellQA4MI
 
                 // Returns [row, column] reached after writing. Here the row is passed before the
                 // column.
-                int[] offsets = writeMeasrures2Excel(worksheet, globalDataMeasures.arrayDataMeasures, row, column, shortFilename);
+                int[] offsets = writeMeasures2Excel(worksheet, globalDataMeasures.arrayDataMeasures, row, column, shortFilename);
 
                 row = offsets[0];
                 column = offsets[1];
@@ -585,13 +585,13 @@ namespace CellQA4MI
                 {
                     // SaveCopyAs writes the file but leaves the workbook open, so it is closed
                     // explicitly below.
-                    workbooks.SaveCopyAs(fileName);
+                    workbook.SaveCopyAs(fileName);
                 }
                 catch (System.Exception err)
                 {
                     MessageBox.Show("Could not save Excel file!\n" + err, "Error", 
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    workbooks.Close(false, Type.Missing, Type.Missing);
+                    workbook.Close(false, Type.Missing, Type.Missing);
                     xlApp.Quit();
                     ResetCurrentCulture();
                     return false;
@@ -607,10 +607,10 @@ namespace CellQA4MI
                     if (Marshal.IsComObject(worksheet)) Marshal.FinalReleaseComObject(worksheet);
                 }
 
-                if (workbooks != null)
+                if (workbook != null)
                 {
-                    workbooks.Close(false, Type.Missing, Type.Missing);
-                    if (Marshal.IsComObject(workbooks)) Marshal.FinalReleaseComObject(workbooks);
+                    workbook.Close(false, Type.Missing, Type.Missing);
+                    if (Marshal.IsComObject(workbook)) Marshal.FinalReleaseComObject(workbook);
                 }
 
                 if (xlApp != null)
@@ -637,7 +637,7 @@ namespace CellQA4MI
             start = printBeginMethodInfo("writeExistingExcel", false);
 
 
-            Workbook workbooks;
+            Workbook workbook;
             Worksheet worksheet;
             // Shorten name to write only the filename without the path or extension (none when
             // filename is null)
@@ -656,12 +656,12 @@ namespace CellQA4MI
             // 1.
             if (xlApp.Workbooks.Count < 1)
             {
-                workbooks = xlApp.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
-                worksheet = (Worksheet)workbooks.Worksheets[1];
+                workbook = xlApp.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
+                worksheet = (Worksheet)workbook.Worksheets[1];
             }
             else
             {
-                workbooks = xlApp.Workbooks[1];
+                workbook = xlApp.Workbooks[1];
                 worksheet = (Worksheet)xlApp.Worksheets[1];
             }
 
@@ -690,7 +690,7 @@ namespace CellQA4MI
 
                     // Here the column is passed before the row, and offsets come back in that same
                     // order.
-                    int[] offsets = writeMeasrures2Excel(worksheet, globalDataMeasures.arrayDataMeasures, column, row, filename);
+                    int[] offsets = writeMeasures2Excel(worksheet, globalDataMeasures.arrayDataMeasures, column, row, filename);
 
                     column = offsets[0];
                     row = offsets[1];
@@ -710,7 +710,7 @@ namespace CellQA4MI
             try
             {
                 // The instance stays open on success so the next file can be added to it.
-                workbooks.SaveCopyAs(excelName);
+                workbook.SaveCopyAs(excelName);
             }
             catch (System.Exception err)
             {
@@ -724,10 +724,10 @@ namespace CellQA4MI
                 {
                     if (Marshal.IsComObject(worksheet)) Marshal.FinalReleaseComObject(worksheet);
                 }
-                if (workbooks != null)
+                if (workbook != null)
                 {
-                    workbooks.Close(false, Type.Missing, Type.Missing);
-                    if (Marshal.IsComObject(workbooks)) Marshal.FinalReleaseComObject(workbooks);
+                    workbook.Close(false, Type.Missing, Type.Missing);
+                    if (Marshal.IsComObject(workbook)) Marshal.FinalReleaseComObject(workbook);
                 }
                 if (xlApp != null)
                 {
@@ -746,7 +746,7 @@ namespace CellQA4MI
         /// <summary>
         /// The order must match createExcelHeadings so CSV and Excel columns line up.
         /// </summary>
-        private string  createCvsHeadings(string cvs)
+        private string  createCsvHeadings(string csv)
         {
             string o = "Structure,X,Y,Area,Roundness,FiltRound,RoundDiff,AppIndex,MaxApp,MedApp,Roughness,DensityR,DensityG,DensityB,AppNumber,DeviationR,DeviationG,DeviationB,Closest,Neighbors,SharedBound,AreaRatioR,HollownessR,CellNumberR,AveAreaR,AreaRatioG,HollownessG,CellNumberG,AveAreaG,FocusPlane,IsSmall,IsOut,Sensitivity,UserMod,Threshold,Smallest,Version,Format,CellRatio,RedEnabled,GreenEnabled,BlueEnabled,FileName,OnlySegmentation,MedianFiltering,GaussianFiltering,EdgeFiltering,BackgroundCompensation,PhaseContrastConversion,MeasureSensitivity";
 

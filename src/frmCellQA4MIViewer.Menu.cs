@@ -9,7 +9,7 @@ namespace CellQA4MI {
         /// Static, so the phase-contrast notice is shown once per process across every viewer
         /// window, not once per window.
         /// </summary>
-        private static bool phaseConstrastInfo = true;
+        private static bool phaseContrastInfo = true;
 
         private void saveToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -74,46 +74,46 @@ namespace CellQA4MI {
                 Bitmap imageBit = byteToBitmap(waterShedResultGlobal.waterShedResult, xydim);
                 // The viewer reuses this form class as a read-only display; every control that
                 // could start work or change settings is disabled below.
-                frmCellQA4MIViewer f12 = new frmCellQA4MIViewer();
-                f12.btnSelectData.Enabled = false;
-                f12.btnShowResults.Enabled = false;
-                f12.btnAnalyze.Enabled = false;
-                f12.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
-                f12.txtSmallest.Text = smallestGlobal.smallest.ToString();
+                frmCellQA4MIViewer viewer = new frmCellQA4MIViewer();
+                viewer.btnSelectData.Enabled = false;
+                viewer.btnShowResults.Enabled = false;
+                viewer.btnAnalyze.Enabled = false;
+                viewer.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
+                viewer.txtSmallest.Text = smallestGlobal.smallest.ToString();
                 // numericUpDown1 throws if the threshold is outside its Minimum..Maximum range,
                 // before the window is shown.
-                f12.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
-                f12.redChannelEnabled.Checked = enabledChannels.Red;
-                f12.greenChannelEnabled.Checked = enabledChannels.Green;
-                f12.blueChannelEnabled.Checked = enabledChannels.Blue;
-                f12.textBoxSensitivity.Enabled = false;
-                f12.txtSmallest.Enabled = false;
-                f12.numericUpDown1.Enabled = false;
-                f12.redChannelEnabled.Enabled = false;
-                f12.greenChannelEnabled.Enabled = false;
-                f12.blueChannelEnabled.Enabled = false;
+                viewer.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
+                viewer.redChannelEnabled.Checked = enabledChannels.Red;
+                viewer.greenChannelEnabled.Checked = enabledChannels.Green;
+                viewer.blueChannelEnabled.Checked = enabledChannels.Blue;
+                viewer.textBoxSensitivity.Enabled = false;
+                viewer.txtSmallest.Enabled = false;
+                viewer.numericUpDown1.Enabled = false;
+                viewer.redChannelEnabled.Enabled = false;
+                viewer.greenChannelEnabled.Enabled = false;
+                viewer.blueChannelEnabled.Enabled = false;
                 // The title uses this window's open-file dialog name, which may differ from the
                 // file that produced the shared results.
-                f12.Text = "GARRILIN Acca - Segmentation result of " + ofdOpenData.FileName;
+                viewer.Text = "GARRILIN Acca - Segmentation result of " + ofdOpenData.FileName;
                 // In the read-only viewer the quit button only closes this window.
-                f12.btnQuit.Text = "Close Window";
+                viewer.btnQuit.Text = "Close Window";
                 // Any text other than "Analyze Data" blocks the zoom handler in this window.
-                f12.btnAnalyze.Text = "Analyzed";
-                f12.btnBack.Enabled = false;
-                f12.btnBatch.Enabled = false;
-                f12.btnForward.Enabled = false;
-                f12.btnShowResults.Enabled = false;
-                f12.progressBar1.Enabled = false;
-                f12.btnSave.Enabled = false;
-                f12.picShowData.Image = (System.Drawing.Image)imageBit;
+                viewer.btnAnalyze.Text = "Analyzed";
+                viewer.btnBack.Enabled = false;
+                viewer.btnBatch.Enabled = false;
+                viewer.btnForward.Enabled = false;
+                viewer.btnShowResults.Enabled = false;
+                viewer.progressBar1.Enabled = false;
+                viewer.btnSave.Enabled = false;
+                viewer.picShowData.Image = (System.Drawing.Image)imageBit;
                 // Disabling the menu stops the viewer from opening further viewers or changing
                 // parameters.
-                f12.mainMenu.Enabled = false;
+                viewer.mainMenu.Enabled = false;
                 // The picture is painted before Show so the window appears with its image already
                 // drawn.
-                f12.picShowData.Update();
-                f12.Show();
-                f12.Refresh();
+                viewer.picShowData.Update();
+                viewer.Show();
+                viewer.Refresh();
             } else {
                 MessageBox.Show("No results available!", "Error",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -128,36 +128,36 @@ namespace CellQA4MI {
             {
                 // Same read-only viewer as the segmentation result, but fed the core array.
                 Bitmap imageBit = byteToBitmap(waterShedResultGlobal.waterShedResultCore, xydim);
-                frmCellQA4MIViewer f12 = new frmCellQA4MIViewer();
-                f12.btnSelectData.Enabled = false;
-                f12.btnShowResults.Enabled = false;
-                f12.btnAnalyze.Enabled = false;
-                f12.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
-                f12.txtSmallest.Text = smallestGlobal.smallest.ToString();
-                f12.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
-                f12.redChannelEnabled.Checked = enabledChannels.Red;
-                f12.greenChannelEnabled.Checked = enabledChannels.Green;
-                f12.blueChannelEnabled.Checked = enabledChannels.Blue;
-                f12.textBoxSensitivity.Enabled = false;
-                f12.txtSmallest.Enabled = false;
-                f12.numericUpDown1.Enabled = false;
-                f12.redChannelEnabled.Enabled = false;
-                f12.greenChannelEnabled.Enabled = false;
-                f12.blueChannelEnabled.Enabled = false;
-                f12.Text = "GARRILIN Acca - Segmentation core result of " + ofdOpenData.FileName;
-                f12.btnQuit.Text = "Close Window";
-                f12.btnAnalyze.Text = "Analyzed";
-                f12.btnBack.Enabled = false;
-                f12.btnBatch.Enabled = false;
-                f12.btnForward.Enabled = false;
-                f12.btnShowResults.Enabled = false;
-                f12.progressBar1.Enabled = false;
-                f12.btnSave.Enabled = false;
-                f12.picShowData.Image = (System.Drawing.Image)imageBit;
-                f12.mainMenu.Enabled = false;
-                f12.picShowData.Update();
-                f12.Show();
-                f12.Refresh();
+                frmCellQA4MIViewer viewer = new frmCellQA4MIViewer();
+                viewer.btnSelectData.Enabled = false;
+                viewer.btnShowResults.Enabled = false;
+                viewer.btnAnalyze.Enabled = false;
+                viewer.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
+                viewer.txtSmallest.Text = smallestGlobal.smallest.ToString();
+                viewer.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
+                viewer.redChannelEnabled.Checked = enabledChannels.Red;
+                viewer.greenChannelEnabled.Checked = enabledChannels.Green;
+                viewer.blueChannelEnabled.Checked = enabledChannels.Blue;
+                viewer.textBoxSensitivity.Enabled = false;
+                viewer.txtSmallest.Enabled = false;
+                viewer.numericUpDown1.Enabled = false;
+                viewer.redChannelEnabled.Enabled = false;
+                viewer.greenChannelEnabled.Enabled = false;
+                viewer.blueChannelEnabled.Enabled = false;
+                viewer.Text = "GARRILIN Acca - Segmentation core result of " + ofdOpenData.FileName;
+                viewer.btnQuit.Text = "Close Window";
+                viewer.btnAnalyze.Text = "Analyzed";
+                viewer.btnBack.Enabled = false;
+                viewer.btnBatch.Enabled = false;
+                viewer.btnForward.Enabled = false;
+                viewer.btnShowResults.Enabled = false;
+                viewer.progressBar1.Enabled = false;
+                viewer.btnSave.Enabled = false;
+                viewer.picShowData.Image = (System.Drawing.Image)imageBit;
+                viewer.mainMenu.Enabled = false;
+                viewer.picShowData.Update();
+                viewer.Show();
+                viewer.Refresh();
             } else {
                 MessageBox.Show("No results available!", "Error",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -171,36 +171,36 @@ namespace CellQA4MI {
             if (grayImageGlobal.phaseContrastGrayImage != null && btnShowResults.Enabled)
             {
                 Bitmap imageBit = byteToBitmapGray(grayImageGlobal.phaseContrastGrayImage, xydim);
-                frmCellQA4MIViewer f12 = new frmCellQA4MIViewer();
-                f12.btnSelectData.Enabled = false;
-                f12.btnShowResults.Enabled = false;
-                f12.btnAnalyze.Enabled = false;
-                f12.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
-                f12.txtSmallest.Text = smallestGlobal.smallest.ToString();
-                f12.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
-                f12.redChannelEnabled.Checked = enabledChannels.Red;
-                f12.greenChannelEnabled.Checked = enabledChannels.Green;
-                f12.blueChannelEnabled.Checked = enabledChannels.Blue;
-                f12.textBoxSensitivity.Enabled = false;
-                f12.txtSmallest.Enabled = false;
-                f12.numericUpDown1.Enabled = false;
-                f12.redChannelEnabled.Enabled = false;
-                f12.greenChannelEnabled.Enabled = false;
-                f12.blueChannelEnabled.Enabled = false;
-                f12.Text = "GARRILIN Acca - Phase-contrast conversion of " + ofdOpenData.FileName;
-                f12.btnQuit.Text = "Close Window";
-                f12.btnAnalyze.Text = "Analyzed";
-                f12.btnBack.Enabled = false;
-                f12.btnBatch.Enabled = false;
-                f12.btnForward.Enabled = false;
-                f12.btnShowResults.Enabled = false;
-                f12.progressBar1.Enabled = false;
-                f12.btnSave.Enabled = false;
-                f12.picShowData.Image = (System.Drawing.Image)imageBit;
-                f12.mainMenu.Enabled = false;
-                f12.picShowData.Update();
-                f12.Show();
-                f12.Refresh();
+                frmCellQA4MIViewer viewer = new frmCellQA4MIViewer();
+                viewer.btnSelectData.Enabled = false;
+                viewer.btnShowResults.Enabled = false;
+                viewer.btnAnalyze.Enabled = false;
+                viewer.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
+                viewer.txtSmallest.Text = smallestGlobal.smallest.ToString();
+                viewer.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
+                viewer.redChannelEnabled.Checked = enabledChannels.Red;
+                viewer.greenChannelEnabled.Checked = enabledChannels.Green;
+                viewer.blueChannelEnabled.Checked = enabledChannels.Blue;
+                viewer.textBoxSensitivity.Enabled = false;
+                viewer.txtSmallest.Enabled = false;
+                viewer.numericUpDown1.Enabled = false;
+                viewer.redChannelEnabled.Enabled = false;
+                viewer.greenChannelEnabled.Enabled = false;
+                viewer.blueChannelEnabled.Enabled = false;
+                viewer.Text = "GARRILIN Acca - Phase-contrast conversion of " + ofdOpenData.FileName;
+                viewer.btnQuit.Text = "Close Window";
+                viewer.btnAnalyze.Text = "Analyzed";
+                viewer.btnBack.Enabled = false;
+                viewer.btnBatch.Enabled = false;
+                viewer.btnForward.Enabled = false;
+                viewer.btnShowResults.Enabled = false;
+                viewer.progressBar1.Enabled = false;
+                viewer.btnSave.Enabled = false;
+                viewer.picShowData.Image = (System.Drawing.Image)imageBit;
+                viewer.mainMenu.Enabled = false;
+                viewer.picShowData.Update();
+                viewer.Show();
+                viewer.Refresh();
             }
             else
             {
@@ -216,36 +216,36 @@ namespace CellQA4MI {
             if (grayImageGlobal.backgroundConversion != null && btnShowResults.Enabled)
             {
                 Bitmap imageBit = byteToBitmapGray(grayImageGlobal.backgroundConversion, xydim);
-                frmCellQA4MIViewer f12 = new frmCellQA4MIViewer();
-                f12.btnSelectData.Enabled = false;
-                f12.btnShowResults.Enabled = false;
-                f12.btnAnalyze.Enabled = false;
-                f12.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
-                f12.txtSmallest.Text = smallestGlobal.smallest.ToString();
-                f12.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
-                f12.redChannelEnabled.Checked = enabledChannels.Red;
-                f12.greenChannelEnabled.Checked = enabledChannels.Green;
-                f12.blueChannelEnabled.Checked = enabledChannels.Blue;
-                f12.textBoxSensitivity.Enabled = false;
-                f12.txtSmallest.Enabled = false;
-                f12.numericUpDown1.Enabled = false;
-                f12.redChannelEnabled.Enabled = false;
-                f12.greenChannelEnabled.Enabled = false;
-                f12.blueChannelEnabled.Enabled = false;
-                f12.Text = "GARRILIN Acca - Background compensation of " + ofdOpenData.FileName;
-                f12.btnQuit.Text = "Close Window";
-                f12.btnAnalyze.Text = "Analyzed";
-                f12.btnBack.Enabled = false;
-                f12.btnBatch.Enabled = false;
-                f12.btnForward.Enabled = false;
-                f12.btnShowResults.Enabled = false;
-                f12.progressBar1.Enabled = false;
-                f12.btnSave.Enabled = false;
-                f12.picShowData.Image = (System.Drawing.Image)imageBit;
-                f12.mainMenu.Enabled = false;
-                f12.picShowData.Update();
-                f12.Show();
-                f12.Refresh();
+                frmCellQA4MIViewer viewer = new frmCellQA4MIViewer();
+                viewer.btnSelectData.Enabled = false;
+                viewer.btnShowResults.Enabled = false;
+                viewer.btnAnalyze.Enabled = false;
+                viewer.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
+                viewer.txtSmallest.Text = smallestGlobal.smallest.ToString();
+                viewer.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
+                viewer.redChannelEnabled.Checked = enabledChannels.Red;
+                viewer.greenChannelEnabled.Checked = enabledChannels.Green;
+                viewer.blueChannelEnabled.Checked = enabledChannels.Blue;
+                viewer.textBoxSensitivity.Enabled = false;
+                viewer.txtSmallest.Enabled = false;
+                viewer.numericUpDown1.Enabled = false;
+                viewer.redChannelEnabled.Enabled = false;
+                viewer.greenChannelEnabled.Enabled = false;
+                viewer.blueChannelEnabled.Enabled = false;
+                viewer.Text = "GARRILIN Acca - Background compensation of " + ofdOpenData.FileName;
+                viewer.btnQuit.Text = "Close Window";
+                viewer.btnAnalyze.Text = "Analyzed";
+                viewer.btnBack.Enabled = false;
+                viewer.btnBatch.Enabled = false;
+                viewer.btnForward.Enabled = false;
+                viewer.btnShowResults.Enabled = false;
+                viewer.progressBar1.Enabled = false;
+                viewer.btnSave.Enabled = false;
+                viewer.picShowData.Image = (System.Drawing.Image)imageBit;
+                viewer.mainMenu.Enabled = false;
+                viewer.picShowData.Update();
+                viewer.Show();
+                viewer.Refresh();
             }
             else
             {
@@ -320,12 +320,12 @@ namespace CellQA4MI {
             
             // The notice explains that phase-contrast data must be in channel B and confocal data
             // may use R and G.
-            if (phaseConstrastInfo)
+            if (phaseContrastInfo)
             {
                 MessageBox.Show("For your information:\nPhase-contrast images need to be placed in the channel B.\nIf you wish to process solely phase-contrast data, please check only the channel B option from the parameter menu with this option.\nNote that some of the measures are not representative for phase-contrast images.\nYou can use confocal data in the channels R and G.\n", "Information",
                     MessageBoxButtons.OK, MessageBoxIcon.Information);
                 // Cleared after the first showing so later toggles stay silent.
-                phaseConstrastInfo = false;
+                phaseContrastInfo = false;
             }
         }
 
@@ -373,9 +373,9 @@ namespace CellQA4MI {
             // which excludes the read-only viewers.
             if (picShowData.Image != null && btnAnalyze.Text.Equals("Analyze Data"))
             {
-                Form1 f1 = new Form1();
-                f1.Show();
-                f1.Refresh();  
+                ZoomForm zoomForm = new ZoomForm();
+                zoomForm.Show();
+                zoomForm.Refresh();  
             }
         }
 

@@ -22,7 +22,7 @@ namespace CellQA4MI
         {
             int x, y, k, l, j, n, m;
             int[,] out_im;
-            const int treacobject = 1;
+            const int objectPixel = 1;
 
             out_im = new int[ydim, xdim];
 
@@ -41,7 +41,7 @@ namespace CellQA4MI
                 {
                     for (x = 0; x < xdim; x++)
                     {
-                        if (im[y, x] == treacobject)
+                        if (im[y, x] == objectPixel)
                         {
                             m = -1;
                             if (y - 1 >= 0 && y + 1 < ydim && x - 1 >= 0 && x + 1 < xdim)
@@ -50,7 +50,7 @@ namespace CellQA4MI
                                 {
                                     for (l = -1; l <= 1; l++)
                                     {
-                                        if (im[y + k, x + l] == treacobject)
+                                        if (im[y + k, x + l] == objectPixel)
                                             m++;
                                     }
                                 }
@@ -170,7 +170,7 @@ namespace CellQA4MI
             int x, y, i, j;
             int[] cnt, comp;
             int[,] out_im;
-            int tlab, lab, count, coord_comp, minLab;
+            int tlab, lab, count, nx, ny, minLab;
             int tablelen = 3500;
             int[] table, tmptable;
 
@@ -206,9 +206,9 @@ namespace CellQA4MI
                                     {
                                         if (Math.Abs(i) + Math.Abs(j) <= 1)
                                         {
-                                            coord_comp = x + j;
-                                            var p = y + i;
-                                            if (coord_comp >= 0 && coord_comp < xdim && p >= 0 && p < ydim && out_im[p, coord_comp] > 0)
+                                            nx = x + j;
+                                            ny = y + i;
+                                            if (nx >= 0 && nx < xdim && ny >= 0 && ny < ydim && out_im[ny, nx] > 0)
                                             {
                                                 int m = 0;
                                                 // cn holds distinct neighbour labels, taken through
@@ -216,10 +216,10 @@ namespace CellQA4MI
                                                 // 4-connectivity scans 5 positions including the
                                                 // pixel itself and 8-connectivity scans 9, so cn has
                                                 // 10 slots.
-                                                while (m < count && cn[m] != table[out_im[p, coord_comp]])
+                                                while (m < count && cn[m] != table[out_im[ny, nx]])
                                                     m++;
                                                 if (m == count)
-                                                    cn[count++] = table[out_im[p, coord_comp]];
+                                                    cn[count++] = table[out_im[ny, nx]];
                                             }
                                         }
                                     }
@@ -231,14 +231,14 @@ namespace CellQA4MI
                                 {
                                     for (j = -1; j <= 1; j++)
                                     {
-                                        coord_comp = x + j;
-                                        var p = y + i;
-                                        if (coord_comp >= 0 && coord_comp < xdim && p >= 0 && p < ydim && out_im[p, coord_comp] > 0)
+                                        nx = x + j;
+                                        ny = y + i;
+                                        if (nx >= 0 && nx < xdim && ny >= 0 && ny < ydim && out_im[ny, nx] > 0)
                                         {
                                             int m = 0;
-                                            while (m < count && cn[m] != table[out_im[p, coord_comp]])
+                                            while (m < count && cn[m] != table[out_im[ny, nx]])
                                                 m++;
-                                            if (m == count) cn[count++] = table[out_im[p, coord_comp]];
+                                            if (m == count) cn[count++] = table[out_im[ny, nx]];
                                         }
                                     }
                                 }
@@ -775,9 +775,9 @@ namespace CellQA4MI
             int[,] cleanData = new int[ydim, xdim];
 
 
-            int OtsuThreshold = getThreshold(tmpA, xydim, 1);
+            int threshold = getThreshold(tmpA, xydim, 1);
 
-            backgroundImage = backgroundCompensation.correctBackground(tmpA, xdim, ydim, batch, OtsuThreshold);
+            backgroundImage = backgroundCompensation.correctBackground(tmpA, xdim, ydim, batch, threshold);
 
             double centerIntensityValue = backgroundImage[ydim / 2, xdim / 2];
             // When all four corners lie above the centre, the surface is negated.
@@ -950,8 +950,8 @@ namespace CellQA4MI
             // gives s = -2·half²/ln(0.01); with half 4 that is about 6.95.
             double smoothing_factor = (double)(-2 * half * half) / Math.Log(0.01);
 
-            float[,] numba = new float[size, size];
-            float TheOneNumber = 0;
+            float[,] kernel = new float[size, size];
+            float kernelSum = 0;
 
             int[,] out_im = new int[ydim, xdim];
 
@@ -960,7 +960,7 @@ namespace CellQA4MI
                 for (x = 0; x < size; x++)
                 {
                     double radialdist = Math.Sqrt(((x - half) * (x - half) + (y - half) * (y - half)));
-                    TheOneNumber = (float)(numba[y, x] = (float)(Math.Exp(-radialdist * radialdist / smoothing_factor))) + TheOneNumber;
+                    kernelSum = (float)(kernel[y, x] = (float)(Math.Exp(-radialdist * radialdist / smoothing_factor))) + kernelSum;
                 }
             }
 
@@ -976,13 +976,13 @@ namespace CellQA4MI
                         j = x + k;
                         for (l = -half; l <= half; l++) //move down now
                         {
-                            pix = numba[(k + half), (l + half)];
+                            pix = kernel[(k + half), (l + half)];
                             int ii = y + l;
                             sum = sum + pix * im[ii, j];
                         }
                     }
                     // Dividing by the kernel sum keeps the overall brightness unchanged.
-                    out_im[y, x] = (int)Math.Round(sum / TheOneNumber);
+                    out_im[y, x] = (int)Math.Round(sum / kernelSum);
                 }
             }
             return out_im;
@@ -1207,12 +1207,12 @@ namespace CellQA4MI
 
             out_im = imgClearBorders(out_im, xdim, ydim);
 
-            var boundaryThings = new int[ydim, xdim];
+            var boundary = new int[ydim, xdim];
             for (i = 0; i < ydim; i++)
             {
                 for (j = 0; j < xdim; j++)
                 {
-                    boundaryThings[i, j] = 0;
+                    boundary[i, j] = 0;
                 }
             }
 
@@ -1237,13 +1237,13 @@ namespace CellQA4MI
                         }
                         if (a != 0)
                         {
-                            boundaryThings[y, x] = th;
+                            boundary[y, x] = th;
                             boundaryCount = boundaryCount + 1;
                         }
                     }
                 }
             }
-            return boundaryThings;
+            return boundary;
         }
 
         private double[] getDistance(Point centerPoints, List<Point> boundaryCoords)
@@ -1393,7 +1393,7 @@ namespace CellQA4MI
         /// </summary>
         private double getRoughness(int[,] origImage, int[,] filtImage, int area, Size imSize, int index)
         {
-            double TotBefach = 0;
+            double totalDifference = 0;
             int intensities = 0;
             int pixelCount = 0;
 
@@ -1411,13 +1411,13 @@ namespace CellQA4MI
                         else
                             intensities = 0;
 
-                        TotBefach = Math.Abs(intensities - filtImage[x, y]) + TotBefach;
+                        totalDifference = Math.Abs(intensities - filtImage[x, y]) + totalDifference;
                     }
                 }
             }
 
-            if (TotBefach > pixelCount) { TotBefach = 0; }
-            return 100.0 * TotBefach / area;
+            if (totalDifference > pixelCount) { totalDifference = 0; }
+            return 100.0 * totalDifference / area;
         }
 
 

@@ -29,7 +29,7 @@ namespace CellQA4MI
 		// needed to show correct data
 		// otherwise picShowData.Image returns different result
 		// after picShowData.Image.Update() and this reference is not set
-		private static Bitmap currrentImage;
+		private static Bitmap currentImage;
 		
 		// informations how and when to draw box around current focus plane
 		private Graphics drawGraphics;
@@ -82,7 +82,7 @@ namespace CellQA4MI
 			wasMouseMove = false;
 			wasMainDoubleClick = false;
 			startingPoint = System.Drawing.Point.Empty;
-			currrentImage = null;
+			currentImage = null;
 			drawGraphics = null;
 			
 			objBitmap = null;
@@ -139,7 +139,7 @@ namespace CellQA4MI
 						objectBitmapGlobal.objectBitmap = objBitmap;
 							// Kept as a static reference so later reads see the frame shown now
 							// rather than what picShowData.Image returns after an update.
-							currrentImage = (Bitmap)picShowData.Image;
+							currentImage = (Bitmap)picShowData.Image;
 					
 					// Only 24-bit RGB and 8-bit indexed stacks are accepted; any other format
 					// stops loading before sizes or frames are read.
@@ -381,7 +381,7 @@ namespace CellQA4MI
 				
 				// The static reference follows the image now shown, which is the boundary overlay
 				// when one was drawn.
-				currrentImage = (Bitmap)picShowData.Image;
+				currentImage = (Bitmap)picShowData.Image;
 				picShowData.Refresh();
 			}
 		}
@@ -418,7 +418,7 @@ namespace CellQA4MI
 					this.Refresh();
 				}
 				
-				currrentImage = (Bitmap)picShowData.Image;
+				currentImage = (Bitmap)picShowData.Image;
 				picShowData.Refresh();
 			}
 		}

@@ -495,7 +495,7 @@ namespace CellQA4MI
             {
                 if (frmCellQA4MIViewer.globalDataMeasures.arrayDataMeasures != null)
                 {
-                    Graphics drawVictims = Graphics.FromImage(frmCellQA4MIViewer.bmpResultGlobal.bmpReResult);
+                    Graphics labelGraphics = Graphics.FromImage(frmCellQA4MIViewer.bmpResultGlobal.bmpReResult);
                     Font labelFont = new Font("Arial", 10);
                     foreach (frmCellQA4MIViewer.dataMeasures structureElement in frmCellQA4MIViewer.globalDataMeasures.arrayDataMeasures)
                     {
@@ -537,7 +537,7 @@ namespace CellQA4MI
                             {
                                 centerY = centerY - 12;
                             }
-                            drawVictims.DrawString(structure.ToString(), labelFont,
+                            labelGraphics.DrawString(structure.ToString(), labelFont,
                                                    Brushes.YellowGreen, new PointF(centerX, centerY));
                             structElement.IsSmall = true;
                             // The changed element is stored back into the list at its own index,
@@ -554,7 +554,7 @@ namespace CellQA4MI
                             {
                                 centerY = centerY - 12;
                             }
-                            drawVictims.DrawString(structure.ToString(), labelFont,
+                            labelGraphics.DrawString(structure.ToString(), labelFont,
                                                    Brushes.Black, new PointF(centerX, centerY));
                             structElement.IsSmall = false;
                             frmCellQA4MIViewer.globalDataMeasures.arrayDataMeasures[structure - 1] = structElement;
@@ -568,7 +568,7 @@ namespace CellQA4MI
                         frmCellQA4MIViewer.bmpResultGlobal.bmpReResult = (Bitmap)this.picShowData.Image;
                     }
                     labelFont.Dispose();
-                    drawVictims.Dispose();
+                    labelGraphics.Dispose();
                 }
 
             }
@@ -606,9 +606,9 @@ namespace CellQA4MI
                         wasMainDoubleClick = false;
                     }
                     this.picShowData.Update();
-                    // currrentImage follows whatever view was shown last, either boundaries or
+                    // currentImage follows whatever view was shown last, either boundaries or
                     // plain frame.
-                    currrentImage = (Bitmap)this.picShowData.Image;
+                    currentImage = (Bitmap)this.picShowData.Image;
                 }
             }
         }

@@ -35,84 +35,84 @@ namespace CellQA4MI
                     btnSave.Enabled = true; // Only valid when new results are shown
                 }
 
-                frmCellQA4MIViewer ftmp;
+                frmCellQA4MIViewer resultWindow;
                 if (LastPressedButton.Equals("Analyze Data"))
                 {
-                    ftmp = new frmCellQA4MIViewer();
+                    resultWindow = new frmCellQA4MIViewer();
                 }
                 else {
-                    ftmp = this;
+                    resultWindow = this;
                 }
 
-                ftmp.btnSelectData.Enabled = false;
-                ftmp.btnShowResults.Enabled = false;
-                ftmp.btnAnalyze.Enabled = false;
+                resultWindow.btnSelectData.Enabled = false;
+                resultWindow.btnShowResults.Enabled = false;
+                resultWindow.btnAnalyze.Enabled = false;
                 // The target window gets copies of the settings that produced these results, so
                 // that what it shows matches the image.
-                ftmp.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
-                ftmp.txtSmallest.Text = smallestGlobal.smallest.ToString();
-                ftmp.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
-                ftmp.redChannelEnabled.Checked = enabledChannels.Red;
-                ftmp.greenChannelEnabled.Checked = enabledChannels.Green;
-                ftmp.blueChannelEnabled.Checked = enabledChannels.Blue;
+                resultWindow.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
+                resultWindow.txtSmallest.Text = smallestGlobal.smallest.ToString();
+                resultWindow.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
+                resultWindow.redChannelEnabled.Checked = enabledChannels.Red;
+                resultWindow.greenChannelEnabled.Checked = enabledChannels.Green;
+                resultWindow.blueChannelEnabled.Checked = enabledChannels.Blue;
 
-                ftmp.textBoxSensitivity.Enabled = false;
-                ftmp.txtSmallest.Enabled = false;
-                ftmp.numericUpDown1.Enabled = false;
-                ftmp.redChannelEnabled.Enabled = false;
-                ftmp.greenChannelEnabled.Enabled = false;
-                ftmp.blueChannelEnabled.Enabled = false;
-                ftmp.mainMenu.Enabled = true; // Enable the clikking of the main menu!
+                resultWindow.textBoxSensitivity.Enabled = false;
+                resultWindow.txtSmallest.Enabled = false;
+                resultWindow.numericUpDown1.Enabled = false;
+                resultWindow.redChannelEnabled.Enabled = false;
+                resultWindow.greenChannelEnabled.Enabled = false;
+                resultWindow.blueChannelEnabled.Enabled = false;
+                resultWindow.mainMenu.Enabled = true; // Enable the clikking of the main menu!
 
-                ftmp.medianToolStripMenuItem.Checked = menuChecks.Median;
-                ftmp.meanToolStripMenuItem.Checked = menuChecks.Mean;
-                ftmp.phaseContrastConversionToolStripMenuItem.Checked = menuChecks.PhaseContrast;
-                ftmp.backgroundCompensationToolStripMenuItem.Checked = menuChecks.Background;
-                ftmp.onlySegmentationToolStripMenuItem.Checked = menuChecks.OnlySegmentation;
-                ftmp.edgeEnhancementToolStripMenuItem.Checked = menuChecks.Edge;
+                resultWindow.medianToolStripMenuItem.Checked = menuChecks.Median;
+                resultWindow.meanToolStripMenuItem.Checked = menuChecks.Mean;
+                resultWindow.phaseContrastConversionToolStripMenuItem.Checked = menuChecks.PhaseContrast;
+                resultWindow.backgroundCompensationToolStripMenuItem.Checked = menuChecks.Background;
+                resultWindow.onlySegmentationToolStripMenuItem.Checked = menuChecks.OnlySegmentation;
+                resultWindow.edgeEnhancementToolStripMenuItem.Checked = menuChecks.Edge;
 
                 // Only the exact strings "LOW", "MEDIUM" and "HIGH" tick a menu item. Any other
                 // value leaves all three unticked.
                 if (menuChecks.Measure.Equals("LOW"))
                 {
-                    ftmp.lowToolStripMenuItem.Checked = true;
+                    resultWindow.lowToolStripMenuItem.Checked = true;
                 }
                 if (menuChecks.Measure.Equals("MEDIUM"))
                 {
-                    ftmp.mediumToolStripMenuItem.Checked = true;
+                    resultWindow.mediumToolStripMenuItem.Checked = true;
                 }
                 if (menuChecks.Measure.Equals("HIGH"))
                 {
-                    ftmp.highToolStripMenuItem.Checked = true;
+                    resultWindow.highToolStripMenuItem.Checked = true;
                 }
 
-                ftmp.mainMenu.Enabled = false; // performance causes lags
+                resultWindow.mainMenu.Enabled = false; // performance causes lags
 
                 // The caption and button text are switched only once. A window already in
                 // re-analysis mode keeps its title.
                 if (!LastPressedButton.Equals("Re-Analyze Data"))
                 {
-                    ftmp.btnAnalyze.Text = "Re-Analyze Data";
-                    ftmp.Text = "GARRILIN Acca - Result of " + ofdOpenData.FileName + " - Drawing enabled using mouse buttons";
+                    resultWindow.btnAnalyze.Text = "Re-Analyze Data";
+                    resultWindow.Text = "GARRILIN Acca - Result of " + ofdOpenData.FileName + " - Drawing enabled using mouse buttons";
                 }
-                ftmp.btnQuit.Text = "Close Window";
-                ftmp.btnBack.Enabled = false;
-                ftmp.btnBatch.Enabled = false;
-                ftmp.btnForward.Enabled = false;
-                ftmp.btnShowResults.Enabled = false;
-                ftmp.progressBar1.Enabled = false;
-                ftmp.btnSave.Enabled = false; // Until new analysis
+                resultWindow.btnQuit.Text = "Close Window";
+                resultWindow.btnBack.Enabled = false;
+                resultWindow.btnBatch.Enabled = false;
+                resultWindow.btnForward.Enabled = false;
+                resultWindow.btnShowResults.Enabled = false;
+                resultWindow.progressBar1.Enabled = false;
+                resultWindow.btnSave.Enabled = false; // Until new analysis
 
-                ftmp.picShowData.Image = (Image)bmpResultGlobal.bmpReResult;
+                resultWindow.picShowData.Image = (Image)bmpResultGlobal.bmpReResult;
 
-                ftmp.mainMenu.Enabled = false; // The only way to work is to use analyze button
+                resultWindow.mainMenu.Enabled = false; // The only way to work is to use analyze button
                 // The distances are recomputed before drawing, so the overlay matches the current
                 // measures list.
                 getDistances(globalDataMeasures.arrayDataMeasures); // Get the distances again
                 createImage4Screen(bmpResultGlobal.bmpReResult, globalDataMeasures.arrayDataMeasures); // Draw geometry to the image if it exists
-                ftmp.picShowData.Update();
-                ftmp.Show();
-                ftmp.Refresh();
+                resultWindow.picShowData.Update();
+                resultWindow.Show();
+                resultWindow.Refresh();
 
             }
             else
@@ -321,7 +321,7 @@ namespace CellQA4MI
                 bool tmpUserReDrawGlobal;
                 bool tmpRed, tmpGreen, tmpBlue;
                 List<dataMeasures> tmpArrayDataMeasures;
-                int[] tmpFiducialPoints;
+                int[] tmpFocusPlane;
                 double tmpCellRatioGlobal;
 
                 // writeExcelAll re-runs the analysis over the batch files and overwrites these
@@ -336,7 +336,7 @@ namespace CellQA4MI
                 tmpBlue = enabledChannels.Blue;
 
                 tmpArrayDataMeasures = globalDataMeasures.arrayDataMeasures;
-                tmpFiducialPoints = waterShedResultGlobal.focusPlane;
+                tmpFocusPlane = waterShedResultGlobal.focusPlane;
                 tmpCellRatioGlobal = cellRatioGlobal.cellRatio;
                 // Save some variables (end) to not overwrite them in writeExcelAll
 
@@ -359,7 +359,7 @@ namespace CellQA4MI
                 enabledChannels.Red = tmpRed;
                 enabledChannels.Green = tmpGreen;
                 enabledChannels.Blue = tmpBlue;
-                waterShedResultGlobal.focusPlane = tmpFiducialPoints;
+                waterShedResultGlobal.focusPlane = tmpFocusPlane;
                 cellRatioGlobal.cellRatio = tmpCellRatioGlobal;
 
                 // Show the proper threshold, sensitivity and smallest limit of the shown image

@@ -610,13 +610,13 @@ namespace CellQA4MI
                                 // the label vote.
                                 if ((lab <= 0) || (lab == BORDER))
                                     continue;
-                                int jjj;
-                                for (jjj = 0; jjj < nn; jjj++)
+                                int k;
+                                for (k = 0; k < nn; k++)
                                 {
-                                    if (lab == nbLab[jjj])
+                                    if (lab == nbLab[k])
                                         break;
                                 }
-                                if (jjj >= nn)
+                                if (k >= nn)
                                     nbLab[nn++] = lab;
                             }
                         }
@@ -972,12 +972,12 @@ namespace CellQA4MI
                     for (int x = 0; x < xydim.Width; x++)
                     {
 
-                        rImg[y, x] = cha1[y, x, z];
+                        bImg[y, x] = cha1[y, x, z];
                         gImg[y, x] = cha2[y, x, z];
-                        bImg[y, x] = cha3[y, x, z];
+                        rImg[y, x] = cha3[y, x, z];
                     }
                 }
-                grayImg2 = rgb2Gray(bImg, gImg, rImg, xydim, red, green, blue);
+                grayImg2 = rgb2Gray(rImg, gImg, bImg, xydim, red, green, blue);
                 for (int y = 0; y < xydim.Height; y++)
                 {
                     for (int x = 0; x < xydim.Width; x++)

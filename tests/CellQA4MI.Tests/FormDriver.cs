@@ -96,7 +96,7 @@ namespace CellQA4MI.Tests
             Bitmap bitmap = new Bitmap(file);
             form.Set("objBitmap", bitmap);
             SetGlobal("objectBitmapGlobal", "objectBitmap", bitmap);
-            form.Set("currrentImage", picture.Image);
+            form.Set("currentImage", picture.Image);
             form.Set("xydim", bitmap.Size);
             FrameDimension dimension = new FrameDimension(bitmap.FrameDimensionsList[0]);
             form.Set("dimension", dimension);
