@@ -1,10 +1,8 @@
 using System;
-using System;
 using System.Drawing;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Collections;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -394,7 +392,7 @@ namespace CellQA4MI
                 if (frmCellQA4MIViewer.currentImage != null)
                 {
                     ZoomSelectorBox zoomSelectorBox = new ZoomSelectorBox();
-                    zoomSelectorBox.Image = (System.Drawing.Image)frmCellQA4MIViewer.currentImage;
+                    zoomSelectorBox.Image = frmCellQA4MIViewer.currentImage;
                     // The zoom view is built from the selector so it subscribes to its rectangle
                     // changes and takes the same image.
                     ZoomPictureBox zoomPictureBox = new ZoomPictureBox(zoomSelectorBox);

@@ -128,11 +128,10 @@ namespace CellQA4MI
 			// underscore is never written. For example, "a_b_c" writes "a" then "b".
 			while (onlyFileName.Contains("_"))
 			{
-				string part = onlyFileName;
-				part = part.Remove(part.IndexOf("_"));
+				string part = onlyFileName.Remove(onlyFileName.IndexOf("_"));
 				for (int i = sIndex; i < n; i++)
 				{
-                    ws.Cells[i, mIndex] = part.ToString();
+                    ws.Cells[i, mIndex] = part;
 				}
 				// When the underscore is the last character, the name becomes empty and the loop
 				// ends.

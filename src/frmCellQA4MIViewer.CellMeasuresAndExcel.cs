@@ -80,7 +80,7 @@ namespace CellQA4MI
                 // below.
                 for (i = 1; i < imax - 1; i++)
                 {
-                    indFilt = (int)Math.Floor(((double)i / (double)(imax - 1) * ((double)imaxFilt - 1)));
+                    indFilt = (int)Math.Floor(((double)i / (imax - 1) * (imaxFilt - 1)));
                     distanceDiff[i] = Math.Abs(distance[i] - distanceFilt[indFilt]);
                 }
 
@@ -215,7 +215,6 @@ namespace CellQA4MI
             int index = 0;
             int cellArea = 0;
             int dmLength = dM.Count;
-            List<dataMeasures> dM2 = dM;
 
             double[] distance = new double[dmLength];
 
@@ -227,7 +226,7 @@ namespace CellQA4MI
                 double dist = 0;
                 cellArea = obj.Area + cellArea;
 
-                foreach (dataMeasures obj2 in dM2)
+                foreach (dataMeasures obj2 in dM)
                 {
                     // Cells are told apart by centre of mass only, so two cells with the same
                     // centre are never measured against each other.
@@ -252,7 +251,7 @@ namespace CellQA4MI
             }
 
             // Diagnosis purposes
-            cellRatioGlobal.cellRatio = 100 * ((double)cellArea / (double)(xydim.Height * xydim.Width));
+            cellRatioGlobal.cellRatio = 100 * ((double)cellArea / (xydim.Height * xydim.Width));
         }
 
         /// <summary>
@@ -267,7 +266,7 @@ namespace CellQA4MI
             double[] result = new double[4];
 
             // Initialize variables
-            int i, j, imax, jmax, max, total, c, T;
+            int i, j, max, T;
             double distance, avAreaCell2, countCell;
 
             // Allocate memory for all images
@@ -384,7 +383,7 @@ namespace CellQA4MI
                 avAreaCell2 = avAreaCell2 / max;
             }
 
-            result[0] = 100 * ((double)countCell / (double)area);
+            result[0] = 100 * (countCell / area);
             if (medianRadius > 0)
             {
                 result[1] = 100 * (distance / medianRadius);

@@ -82,7 +82,7 @@ namespace CellQA4MI {
                 viewer.txtSmallest.Text = smallestGlobal.smallest.ToString();
                 // numericUpDown1 throws if the threshold is outside its Minimum..Maximum range,
                 // before the window is shown.
-                viewer.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
+                viewer.numericUpDown1.Value = thresholdGlobal.threshold;
                 viewer.redChannelEnabled.Checked = enabledChannels.Red;
                 viewer.greenChannelEnabled.Checked = enabledChannels.Green;
                 viewer.blueChannelEnabled.Checked = enabledChannels.Blue;
@@ -105,7 +105,7 @@ namespace CellQA4MI {
                 viewer.btnShowResults.Enabled = false;
                 viewer.progressBar1.Enabled = false;
                 viewer.btnSave.Enabled = false;
-                viewer.picShowData.Image = (System.Drawing.Image)imageBit;
+                viewer.picShowData.Image = imageBit;
                 // Disabling the menu stops the viewer from opening further viewers or changing
                 // parameters.
                 viewer.mainMenu.Enabled = false;
@@ -134,7 +134,7 @@ namespace CellQA4MI {
                 viewer.btnAnalyze.Enabled = false;
                 viewer.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
                 viewer.txtSmallest.Text = smallestGlobal.smallest.ToString();
-                viewer.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
+                viewer.numericUpDown1.Value = thresholdGlobal.threshold;
                 viewer.redChannelEnabled.Checked = enabledChannels.Red;
                 viewer.greenChannelEnabled.Checked = enabledChannels.Green;
                 viewer.blueChannelEnabled.Checked = enabledChannels.Blue;
@@ -153,7 +153,7 @@ namespace CellQA4MI {
                 viewer.btnShowResults.Enabled = false;
                 viewer.progressBar1.Enabled = false;
                 viewer.btnSave.Enabled = false;
-                viewer.picShowData.Image = (System.Drawing.Image)imageBit;
+                viewer.picShowData.Image = imageBit;
                 viewer.mainMenu.Enabled = false;
                 viewer.picShowData.Update();
                 viewer.Show();
@@ -177,7 +177,7 @@ namespace CellQA4MI {
                 viewer.btnAnalyze.Enabled = false;
                 viewer.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
                 viewer.txtSmallest.Text = smallestGlobal.smallest.ToString();
-                viewer.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
+                viewer.numericUpDown1.Value = thresholdGlobal.threshold;
                 viewer.redChannelEnabled.Checked = enabledChannels.Red;
                 viewer.greenChannelEnabled.Checked = enabledChannels.Green;
                 viewer.blueChannelEnabled.Checked = enabledChannels.Blue;
@@ -196,7 +196,7 @@ namespace CellQA4MI {
                 viewer.btnShowResults.Enabled = false;
                 viewer.progressBar1.Enabled = false;
                 viewer.btnSave.Enabled = false;
-                viewer.picShowData.Image = (System.Drawing.Image)imageBit;
+                viewer.picShowData.Image = imageBit;
                 viewer.mainMenu.Enabled = false;
                 viewer.picShowData.Update();
                 viewer.Show();
@@ -222,7 +222,7 @@ namespace CellQA4MI {
                 viewer.btnAnalyze.Enabled = false;
                 viewer.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
                 viewer.txtSmallest.Text = smallestGlobal.smallest.ToString();
-                viewer.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
+                viewer.numericUpDown1.Value = thresholdGlobal.threshold;
                 viewer.redChannelEnabled.Checked = enabledChannels.Red;
                 viewer.greenChannelEnabled.Checked = enabledChannels.Green;
                 viewer.blueChannelEnabled.Checked = enabledChannels.Blue;
@@ -241,7 +241,7 @@ namespace CellQA4MI {
                 viewer.btnShowResults.Enabled = false;
                 viewer.progressBar1.Enabled = false;
                 viewer.btnSave.Enabled = false;
-                viewer.picShowData.Image = (System.Drawing.Image)imageBit;
+                viewer.picShowData.Image = imageBit;
                 viewer.mainMenu.Enabled = false;
                 viewer.picShowData.Update();
                 viewer.Show();

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
-using Microsoft.Win32;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -20,7 +19,7 @@ namespace CellQA4MI
         /// </summary>
         private int[,] erodeImage(int[,] im, int xdim, int ydim, int ntimes, int severity)
         {
-            int x, y, k, l, j, n, m;
+            int x, y, k, l, n, m;
             int[,] out_im;
             const int objectPixel = 1;
 
@@ -168,7 +167,7 @@ namespace CellQA4MI
             // Two-pass labelling: provisional labels go into out_im, and table maps each label to
             // a smaller equivalent label or to itself when it is a root.
             int x, y, i, j;
-            int[] cnt, comp;
+            int[] comp;
             int[,] out_im;
             int tlab, lab, count, nx, ny, minLab;
             int tablelen = 3500;
@@ -356,11 +355,10 @@ namespace CellQA4MI
             int tval = 1;        //! pixel value representing a target in the structuring element
             int othval = 0;       //! pixel value representing a non-target in the structuring element
             int se = seSize;             //! size of the square structuring element (seSize is diameter)
-            // se/2 is integer division already, so the Floor has no effect; for seSize 5, se2 = 2
-            // and the element spans -2..2.
-            int se2 = (int)Math.Floor((double)(se/2));           //! distance from the square structuring element's center to an edge
+            // For seSize 5, se2 = 2 and the element spans -2..2.
+            int se2 = se / 2;           //! distance from the square structuring element's center to an edge
             int x, y, ii, jj, fnd;
-            int[,] turnBlackBit, out_im;
+            int[,] out_im;
             int[,] SEfilt = new int[2 * se2 + 1, 2 * se2 + 1];
             for (ii = -se2; ii <= se2; ii++)
             {
@@ -413,7 +411,7 @@ namespace CellQA4MI
             int othval = 0;      //! pixel value representing a non-target in the structuring element
             int tval = 1;       //! pixel value representing a target in the structuring element
             int se = seSize;             //! size of the square structuring element (seSize is diameter)
-            int se2 = (int)Math.Floor((double)(se/2));           //! distance from the square structuring element's center to an edge
+            int se2 = se / 2;           //! distance from the square structuring element's center to an edge
             int x, y, ii, jj, fnd;
             int[,] SEfilt, out_im;
 
@@ -699,7 +697,6 @@ namespace CellQA4MI
         {
             int[,,] phase = new int[xdim, ydim, frames];
             double offset = 0;
-            int maxOffset = 1;
             for (int frmCount = 0; frmCount < frames; frmCount++)
             {
                 for (int rowCount = 0; rowCount < xdim; rowCount++)
@@ -715,16 +712,9 @@ namespace CellQA4MI
                     for (int colCount = 0; colCount < ydim; colCount++)
                     {
                         phase[rowCount, colCount, frmCount] = Math.Abs(array[rowCount, colCount, frmCount] - (int)Math.Round(offset));
-                        if (maxOffset < phase[rowCount, colCount, frmCount])
-                        {
-                            maxOffset = phase[rowCount, colCount, frmCount];
-
-                        }
                     }
                 }
-                // offset is reset per frame because the sum above accumulates into it. maxOffset
-                // is computed but not read.
-                maxOffset = 1;
+                // offset is reset per frame because the sum above accumulates into it.
                 offset = 0;
             }
 
@@ -948,7 +938,7 @@ namespace CellQA4MI
 
             // Sigma is chosen so the weight falls to 0.01 at distance half: exp(-half²/s) = 0.01
             // gives s = -2·half²/ln(0.01); with half 4 that is about 6.95.
-            double smoothing_factor = (double)(-2 * half * half) / Math.Log(0.01);
+            double smoothing_factor = -2 * half * half / Math.Log(0.01);
 
             float[,] kernel = new float[size, size];
             float kernelSum = 0;
@@ -960,7 +950,8 @@ namespace CellQA4MI
                 for (x = 0; x < size; x++)
                 {
                     double radialdist = Math.Sqrt(((x - half) * (x - half) + (y - half) * (y - half)));
-                    kernelSum = (float)(kernel[y, x] = (float)(Math.Exp(-radialdist * radialdist / smoothing_factor))) + kernelSum;
+                    kernel[y, x] = (float)Math.Exp(-radialdist * radialdist / smoothing_factor);
+                    kernelSum = kernel[y, x] + kernelSum;
                 }
             }
 
@@ -1176,8 +1167,7 @@ namespace CellQA4MI
             centerPoints.Y = 0;
             for (int i = 0; i < coord_cnt; i++)
             {
-                Point p = coords[i];
-                centerPoints.X = p.X + centerPoints.X;
+                centerPoints.X = coords[i].X + centerPoints.X;
                 centerPoints.Y = coords[i].Y + centerPoints.Y;
             }
             centerPoints.X = (int)Math.Round(centerPoints.X / (float)coord_cnt);
@@ -1216,8 +1206,6 @@ namespace CellQA4MI
                 }
             }
 
-            int boundaryCount = 0;
-
             for (y = 1; y < ydim - 1; y++)
             {
                 for (x = 1; x < xdim - 1; x++)
@@ -1238,7 +1226,6 @@ namespace CellQA4MI
                         if (a != 0)
                         {
                             boundary[y, x] = th;
-                            boundaryCount = boundaryCount + 1;
                         }
                     }
                 }

@@ -101,7 +101,7 @@ namespace CellQA4MI
 			grayImageGlobal.phaseContrastGrayImage = null;
 			grayImageGlobal.backgroundConversion = null;
 			sensitivityGlobal.sensitivity = 1;
-			cellRatioGlobal.cellRatio = (double)0;
+			cellRatioGlobal.cellRatio = 0;
 			smallestGlobal.smallest = 1;
 			thresholdGlobal.threshold = 1;
 			enabledChannels.Blue = true;

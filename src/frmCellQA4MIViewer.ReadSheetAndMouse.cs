@@ -205,7 +205,7 @@ namespace CellQA4MI
 
                 range = ws.get_Range("CA6", "CA6");
                 frmCellQA4MIViewer.thresholdGlobal.threshold = int.Parse((range.Cells.Value2).ToString());
-                this.numericUpDown1.Value = (decimal)frmCellQA4MIViewer.thresholdGlobal.threshold;
+                this.numericUpDown1.Value = frmCellQA4MIViewer.thresholdGlobal.threshold;
 
                 range = ws.get_Range("CA8", "CA8");
                 frmCellQA4MIViewer.smallestGlobal.smallest = int.Parse((range.Cells.Value2).ToString());

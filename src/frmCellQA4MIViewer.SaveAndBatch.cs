@@ -26,8 +26,7 @@ namespace CellQA4MI
                 // The image is rebuilt from the boundary and the gray image each time, so it
                 // always reflects the latest segmentation.
                 bmpResultGlobal.bmpReResult = byteToBitmap(waterShedBoundaryGlobal.waterShedBoundary, grayImageGlobal.grayImage, xydim); // Prepare the painted image for focusplane -- pure result image without additional info
-                string LastPressedButton;
-                LastPressedButton = btnAnalyze.Text;
+                string LastPressedButton = btnAnalyze.Text;
 
                 // Saving is enabled only for results from a fresh analysis, not for a reopened
                 // re-analysis view.
@@ -51,7 +50,7 @@ namespace CellQA4MI
                 // that what it shows matches the image.
                 resultWindow.textBoxSensitivity.Text = sensitivityGlobal.sensitivity.ToString();
                 resultWindow.txtSmallest.Text = smallestGlobal.smallest.ToString();
-                resultWindow.numericUpDown1.Value = (decimal)thresholdGlobal.threshold;
+                resultWindow.numericUpDown1.Value = thresholdGlobal.threshold;
                 resultWindow.redChannelEnabled.Checked = enabledChannels.Red;
                 resultWindow.greenChannelEnabled.Checked = enabledChannels.Green;
                 resultWindow.blueChannelEnabled.Checked = enabledChannels.Blue;
@@ -103,7 +102,7 @@ namespace CellQA4MI
                 resultWindow.progressBar1.Enabled = false;
                 resultWindow.btnSave.Enabled = false; // Until new analysis
 
-                resultWindow.picShowData.Image = (Image)bmpResultGlobal.bmpReResult;
+                resultWindow.picShowData.Image = bmpResultGlobal.bmpReResult;
 
                 resultWindow.mainMenu.Enabled = false; // The only way to work is to use analyze button
                 // The distances are recomputed before drawing, so the overlay matches the current
@@ -365,7 +364,7 @@ namespace CellQA4MI
                 // Show the proper threshold, sensitivity and smallest limit of the shown image
                 txtSmallest.Text = tmpSmallestGlobal.ToString();
                 textBoxSensitivity.Text = tmpSensitivityGlobal.ToString();
-                numericUpDown1.Value = (decimal)tmpThresholdGlobal;
+                numericUpDown1.Value = tmpThresholdGlobal;
                 redChannelEnabled.Checked = tmpRed;
                 greenChannelEnabled.Checked = tmpGreen;
                 blueChannelEnabled.Checked = tmpBlue;
@@ -648,8 +647,7 @@ namespace CellQA4MI
         {
             if (tests.ContainsKey(method))
             {
-                int tmpVal = tests[method];
-                tests[method] = tmpVal + 1;
+                tests[method]++;
             }
             else
             {
@@ -706,7 +704,7 @@ namespace CellQA4MI
                 {
                     // count runs in step with the writer's loop, so pixel (y, x) is byte y * Width
                     // + x. For a 4 x 2 image, pixel (1, 3) is byte 1 * 4 + 3 = 7.
-                    res[y, x] = (int)inBytes[count];
+                    res[y, x] = inBytes[count];
 
                     // 11 and 41 are the codes that carry the red flag (1 + 10, and 1 + 10 + 30).
                     if ((res[y, x] == 11) || (res[y, x] == 41))

@@ -578,10 +578,8 @@ namespace CellQA4MI
             // The IMAX bound makes the first level the largest value in the map that is below
             // IMAX.
             h = getMaximum(dmap, xdim, ydim, IMAX);
-            int hhh = 0;
             do
             {
-                hhh++;
                 pl = getPointList(dmap, res, xdim, ydim, h, &np);
 
                 /* put markers with greatest height in dmap */
@@ -699,7 +697,7 @@ namespace CellQA4MI
             for (y = 0; y < ydim; y++)
                 for (x = 0; x < xdim; x++)
                     if ((data[y, x] < maxi) && (data[y, x] > res))
-                        res = (int)data[y, x];
+                        res = data[y, x];
             return (res);
 
         }
